@@ -1,8 +1,18 @@
-// The one short example: an identity constraint of XML Schema, and the static cardinality of
-// each of its fields.
+// The one short example: an identity constraint of XML Schema with the static cardinality of
+// each of its fields, then a FLWOR expression and a let expression compiled to bytecode, with
+// DEBUG_BYTE_CODE on so that the listing of each generated class is printed.
+using com.weldelia.ee.bytecode;
+using com.weldelia.ee.bytecode.util;
 using com.weldelia.ee.schema;
+using net.sf.saxon;
+using net.sf.saxon.expr;
+using net.sf.saxon.expr.flwor;
 using net.sf.saxon.expr.parser;
+using net.sf.saxon.lib;
+using net.sf.saxon.pattern;
+using net.sf.saxon.s9api;
 using net.sf.saxon.type;
+using net.sf.saxon.value;
 
 public static class Program
 {
@@ -17,14 +27,27 @@ public static class Program
 			int cardinality = field.getCardinality(new ExpressionVisitor(), new ContextItemStaticInfo(AnyItemType.getInstance(), false));
 			System.Console.WriteLine("field " + field.getXPath() + ": cardinality " + describe(cardinality));
 		}
+
+		Configuration configuration = new Configuration();
+		configuration.setConfigurationProperty(Feature.DEBUG_BYTE_CODE, true);
+		CompilerService compiler = new CompilerService(configuration, HostLanguage.XQUERY);
+
+		// for $i in $items let $j := $i return $j
+		VariableReference items = new VariableReference(0, AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE);
+		java.util.List clauses = new java.util.ArrayList();
+		clauses.add(new ForClause(items));
+		clauses.add(new LetClause(new VariableReference(1, AnyNodeTest.getInstance(), StaticProperty.EXACTLY_ONE)));
+		FLWORExpression flwor = new FLWORExpression(clauses, new VariableReference(2, AnyNodeTest.getInstance(), StaticProperty.EXACTLY_ONE));
+		CompiledExpression compiled = compiler.compileToByteCode(flwor, "flwor", Expression.ITERATE_METHOD | Expression.PROCESS_METHOD);
+		System.Console.WriteLine("FLWOR expression compiled to " + compiled.getGeneratedClass().getName());
 	}
 
 	private static string describe(int cardinality)
 	{
 		switch (cardinality)
 		{
-			case net.sf.saxon.expr.StaticProperty.EXACTLY_ONE: return "exactly one";
-			case net.sf.saxon.expr.StaticProperty.ALLOWS_ZERO_OR_ONE: return "zero or one";
+			case StaticProperty.EXACTLY_ONE: return "exactly one";
+			case StaticProperty.ALLOWS_ZERO_OR_ONE: return "zero or one";
 			default: return "zero or more";
 		}
 	}

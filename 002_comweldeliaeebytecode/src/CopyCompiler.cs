@@ -787,49 +787,49 @@ namespace com.weldelia.ee.bytecode
 			LabelInfo labelInfo = methodInfo.newLabel("copyEnd");
 			// The first subtype test that passes wins, so the order of these tests matters when a
 			// type satisfies more than one. Atomic and function types go straight to append.
-			if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.jtn))
+			if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.DOCUMENT))
 			{
 				this.compileCopyDocument(compiler, copyInstruction, num);
 			}
 			else
 			{
-				if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.jto))
+				if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.ELEMENT))
 				{
 					this.compileCopyElement(compiler, copyInstruction, num);
 				}
 				else
 				{
-					if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.jtp))
+					if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.ATTRIBUTE))
 					{
 						CopyCompiler.compileCopyAttribute(compiler, copyInstruction, num, copyInstruction.isPreservingTypes());
 					}
 					else
 					{
-						if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.jtq))
+						if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.TEXT))
 						{
 							CopyCompiler.compileCopyText(compiler, copyInstruction, num);
 						}
 						else
 						{
-							if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.jtr))
+							if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.COMMENT))
 							{
 								CopyCompiler.compileCopyComment(compiler, copyInstruction, num);
 							}
 							else
 							{
-								if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.jts))
+								if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.PROCESSING_INSTRUCTION))
 								{
 									CopyCompiler.compileCopyProcessingInstruction(compiler, copyInstruction, num);
 								}
 								else
 								{
-									if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.jtt))
+									if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.NAMESPACE))
 									{
 										CopyCompiler.compileCopyNamespace(compiler, copyInstruction, num);
 									}
 									else
 									{
-										if (typeHierarchy.isSubType(itemType, net.sf.saxon.type.BuiltInAtomicType.lhz))
+										if (typeHierarchy.isSubType(itemType, net.sf.saxon.type.BuiltInAtomicType.ANY_ATOMIC))
 										{
 											CopyCompiler.compileCopyNonNode(compiler, copyInstruction, num);
 										}
@@ -842,14 +842,14 @@ namespace com.weldelia.ee.bytecode
 											else
 											{
 												// Reached only when the static type is a subtype of
-												// neither BuiltInAtomicType.lhz nor AnyFunctionType.
-												// If either relationship differs from Affinity.lha,
+												// neither BuiltInAtomicType.ANY_ATOMIC nor AnyFunctionType.
+												// If either relationship differs from Affinity.DISJOINT,
 												// a run-time NodeInfo instanceof test is emitted.
 												// Non-nodes are appended by compileCopyNonNode and
 												// jump to copyEnd, and nodes continue at copyNode.
-												// When both are lha, no test is emitted and the item
+												// When both are DISJOINT, no test is emitted and the item
 												// is cast to NodeInfo directly below.
-												if (typeHierarchy.relationship(itemType, net.sf.saxon.type.BuiltInAtomicType.lhz) != net.sf.saxon.type.Affinity.lha || typeHierarchy.relationship(itemType, net.sf.saxon.type.AnyFunctionType.getInstance()) != net.sf.saxon.type.Affinity.lha)
+												if (typeHierarchy.relationship(itemType, net.sf.saxon.type.BuiltInAtomicType.ANY_ATOMIC) != net.sf.saxon.type.Affinity.DISJOINT || typeHierarchy.relationship(itemType, net.sf.saxon.type.AnyFunctionType.getInstance()) != net.sf.saxon.type.Affinity.DISJOINT)
 												{
 													LabelInfo labelInfo1 = methodInfo.newLabel("copyNode");
 													object obj2 = gen;
@@ -1021,7 +1021,7 @@ namespace com.weldelia.ee.bytecode
 		{
 			if (CopyCompiler.switchGeneratorClass == null)
 			{
-				CopyCompiler.switchGeneratorClass = ByteCodeHelper.DynamicClassLiteral("com.weldelia.ee.bytecode.CopyCompiler$1", CopyCompiler.getCallerID());
+				CopyCompiler.switchGeneratorClass = ByteCodeHelper.DynamicClassLiteral("com.weldelia.ee.bytecode.CopyCompiler$SwitchGenerator", CopyCompiler.getCallerID());
 			}
 			return CopyCompiler.switchGeneratorClass;
 		}
@@ -1034,7 +1034,7 @@ namespace com.weldelia.ee.bytecode
 		{
 			if (CopyCompiler.switchGeneratorConstructor == null)
 			{
-				CopyCompiler.switchGeneratorConstructor = ByteCodeHelper.DynamicBinderMemberLookup<MH<CopyCompiler, com.weldelia.ee.bytecode.util.CompilerService, net.sf.saxon.expr.instruct.Copy, int, object, java.util.List, LabelInfo, object>>(8, "com.weldelia.ee.bytecode.CopyCompiler$1", "<init>", "(Lcom.weldelia.ee.bytecode.CopyCompiler;Lcom.weldelia.ee.bytecode.util.CompilerService;Lnet.sf.saxon.expr.instruct.Copy;ILcom.weldelia.ee.bytecode.util.Generator;Ljava.util.List;Lcom.weldelia.ee.bytecode.util.LabelInfo;)V", CopyCompiler.getCallerID());
+				CopyCompiler.switchGeneratorConstructor = ByteCodeHelper.DynamicBinderMemberLookup<MH<CopyCompiler, com.weldelia.ee.bytecode.util.CompilerService, net.sf.saxon.expr.instruct.Copy, int, object, java.util.List, LabelInfo, object>>(8, "com.weldelia.ee.bytecode.CopyCompiler$SwitchGenerator", "<init>", "(Lcom.weldelia.ee.bytecode.CopyCompiler;Lcom.weldelia.ee.bytecode.util.CompilerService;Lnet.sf.saxon.expr.instruct.Copy;ILcom.weldelia.ee.bytecode.util.Generator;Ljava.util.List;Lcom.weldelia.ee.bytecode.util.LabelInfo;)V", CopyCompiler.getCallerID());
 			}
 			return CopyCompiler.switchGeneratorConstructor.Invoke(copyCompiler, compiler, copyInstruction, num1, obj1, l, labelInfo);
 		}
@@ -1224,6 +1224,78 @@ namespace com.weldelia.ee.bytecode
 				CopyCompiler.ifFalseHandle = ByteCodeHelper.DynamicBinderMemberLookup<MHV<object, LabelInfo>>(5, "com.weldelia.ee.bytecode.util.Generator", "ifFalse", "(Lcom.weldelia.ee.bytecode.util.LabelInfo;)V", CopyCompiler.getCallerID());
 			}
 			CopyCompiler.ifFalseHandle.Invoke(a, b);
+		}
+
+		/// <summary>
+		/// Generates the cases of the run-time switch over the node kind of the context item:
+		/// each case compiles the copy of its kind and ends at the switch's end. A
+		/// CannotCompileException goes into the list, for compileToPush to raise once the switch
+		/// is generated.
+		/// </summary>
+		private sealed class SwitchGenerator : org.objectweb.asm.commons.TableSwitchGenerator
+		{
+			private readonly CopyCompiler copyCompiler;
+			private readonly com.weldelia.ee.bytecode.util.CompilerService compiler;
+			private readonly net.sf.saxon.expr.instruct.Copy copyInstruction;
+			private readonly int selectedItemVar;
+			private readonly com.weldelia.ee.bytecode.util.Generator generator;
+			private readonly java.util.List errors;
+			private readonly LabelInfo copyEnd;
+
+			internal SwitchGenerator(CopyCompiler copyCompiler, com.weldelia.ee.bytecode.util.CompilerService compiler, net.sf.saxon.expr.instruct.Copy copyInstruction, int selectedItemVar, com.weldelia.ee.bytecode.util.Generator generator, java.util.List errors, LabelInfo copyEnd)
+			{
+				this.copyCompiler = copyCompiler;
+				this.compiler = compiler;
+				this.copyInstruction = copyInstruction;
+				this.selectedItemVar = selectedItemVar;
+				this.generator = generator;
+				this.errors = errors;
+				this.copyEnd = copyEnd;
+			}
+
+			public void generateCase(int key, org.objectweb.asm.Label end)
+			{
+				try
+				{
+					switch (key)
+					{
+						case 1:
+							CopyCompiler.accessCompileCopyElement(copyCompiler, compiler, copyInstruction, selectedItemVar);
+							break;
+						case 2:
+							CopyCompiler.accessCompileCopyAttribute(compiler, copyInstruction, selectedItemVar, copyInstruction.isPreservingTypes());
+							break;
+						case 3:
+							CopyCompiler.compileCopyText(compiler, copyInstruction, selectedItemVar);
+							break;
+						case 7:
+							CopyCompiler.accessCompileCopyProcessingInstruction(compiler, copyInstruction, selectedItemVar);
+							break;
+						case 8:
+							CopyCompiler.accessCompileCopyComment(compiler, copyInstruction, selectedItemVar);
+							break;
+						case 9:
+							CopyCompiler.accessCompileCopyDocument(copyCompiler, compiler, copyInstruction, selectedItemVar);
+							break;
+						case 13:
+							CopyCompiler.compileCopyNamespace(compiler, copyInstruction, selectedItemVar);
+							break;
+					}
+				}
+				catch (com.weldelia.ee.bytecode.util.CannotCompileException e)
+				{
+					errors.add(e);
+				}
+				generator.goTo(end);
+			}
+
+			/// <summary>
+			/// Every node kind has its case, so nothing is copied here.
+			/// </summary>
+			public void generateDefault()
+			{
+				generator.goTo(copyEnd);
+			}
 		}
 
 		/// <summary>

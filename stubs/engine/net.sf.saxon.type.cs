@@ -21,7 +21,55 @@ namespace net.sf.saxon.type
 		public override string ToString() { return "item()"; }
 	}
 
-	public class BuiltInAtomicType : ItemType
+	public interface SchemaType
+	{
+		bool isSimpleType();
+	}
+
+	public interface SimpleType : SchemaType
+	{
+		/// <summary>True for types whose values hold namespace prefixes, such as xs:QName.</summary>
+		bool isNamespaceSensitive();
+		ValidationFailure validateContent(java.lang.CharSequence value, om.NamespaceResolver resolver, lib.ConversionRules rules);
+	}
+
+	/// <summary>xs:anyType, the type of an element validated with validation="preserve".</summary>
+	public sealed class AnyType : java.lang.Enum, SchemaType
+	{
+		private static readonly AnyType instance = new AnyType();
+		public static AnyType getInstance() { return instance; }
+		public bool isSimpleType() { return false; }
+	}
+
+	/// <summary>xs:untyped, the type of an element that was not validated.</summary>
+	public sealed class Untyped : java.lang.Enum, SchemaType
+	{
+		private static readonly Untyped instance = new Untyped();
+		public static Untyped getInstance() { return instance; }
+		public bool isSimpleType() { return false; }
+	}
+
+	public class ValidationFailure
+	{
+		private string message;
+
+		public ValidationFailure(string message) { this.message = message; }
+
+		public virtual string getMessage() { return message; }
+		public virtual void setMessage(string message) { this.message = message; }
+		public virtual trans.XPathException makeException() { return new trans.XPathException(message); }
+	}
+
+	/// <summary>function(*), the type of all function items.</summary>
+	public sealed class AnyFunctionType : ItemType
+	{
+		private static readonly AnyFunctionType instance = new AnyFunctionType();
+		public static AnyFunctionType getInstance() { return instance; }
+		public ItemType getSuperType() { return AnyItemType.getInstance(); }
+		public override string ToString() { return "function(*)"; }
+	}
+
+	public class BuiltInAtomicType : ItemType, SimpleType
 	{
 		public static readonly BuiltInAtomicType ANY_ATOMIC = new BuiltInAtomicType("anyAtomicType", AnyItemType.getInstance());
 		public static readonly BuiltInAtomicType STRING = new BuiltInAtomicType("string", ANY_ATOMIC);
@@ -44,6 +92,9 @@ namespace net.sf.saxon.type
 		}
 
 		public ItemType getSuperType() { return superType; }
+		public bool isSimpleType() { return true; }
+		public bool isNamespaceSensitive() { return this == QNAME; }
+		public ValidationFailure validateContent(java.lang.CharSequence value, om.NamespaceResolver resolver, lib.ConversionRules rules) => throw Host.evaluates("validateContent");
 		public override string ToString() { return "xs:" + localName; }
 	}
 
