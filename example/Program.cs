@@ -40,6 +40,13 @@ public static class Program
 		FLWORExpression flwor = new FLWORExpression(clauses, new VariableReference(2, AnyNodeTest.getInstance(), StaticProperty.EXACTLY_ONE));
 		CompiledExpression compiled = compiler.compileToByteCode(flwor, "flwor", Expression.ITERATE_METHOD | Expression.PROCESS_METHOD);
 		System.Console.WriteLine("FLWOR expression compiled to " + compiled.getGeneratedClass().getName());
+
+		// let $v := $items return $v[2]
+		VariableReference v = new VariableReference(3, AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE);
+		FilterExpression second = new FilterExpression(v, new Literal(Int64Value.makeIntegerValue(2)));
+		LetExpression let = new LetExpression(3, items, second, new Evaluator(EvaluationMode.EAGER), 1);
+		compiled = compiler.compileToByteCode(let, "let", Expression.ITERATE_METHOD);
+		System.Console.WriteLine("let expression compiled to " + compiled.getGeneratedClass().getName());
 	}
 
 	private static string describe(int cardinality)

@@ -518,7 +518,7 @@ namespace com.weldelia.ee.bytecode
 				if (actionExpression is Literal)
 				{
 					GroundedValue value = ((Literal)actionExpression).getValue();
-					if (value.getLength() == 1)
+					if (value.getLength() == 1 && value is NumericValue)
 					{
 						int num2;
 						try
