@@ -5,6 +5,7 @@ using net.sf.saxon;
 using net.sf.saxon.expr;
 using net.sf.saxon.expr.flwor;
 using net.sf.saxon.expr.instruct;
+using net.sf.saxon.expr.parser;
 using net.sf.saxon.expr.sort;
 using net.sf.saxon.lib;
 using net.sf.saxon.om;
@@ -18,15 +19,10 @@ public class BytecodeCoreTests
 {
 	private const int ALL_BUT_ITERATE = Expression.EVALUATE_METHOD | Expression.PROCESS_METHOD | Expression.EFFECTIVE_BOOLEAN_VALUE;
 
-	private static VariableReference variable(ItemType type, int cardinality)
-	{
-		return new VariableReference(0, type, cardinality);
-	}
-
 	[Fact]
 	public void EachRequestedMethodIsGeneratedAndAnExpressionWithoutCompilerIsEvaluatedByTheHost()
 	{
-		string listing = ListingCompilerService.compile(variable(AnyItemType.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE), ALL_BUT_ITERATE);
+		string listing = ListingCompilerService.compile(Listing.variable(AnyItemType.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE), ALL_BUT_ITERATE);
 		Listing.inOrder(listing,
 			"method evaluateItem (Lnet/sf/saxon/expr/XPathContext;)Lnet/sf/saxon/om/Item;",
 			"CHECKCAST net/sf/saxon/expr/VariableReference", "INVOKEVIRTUAL net/sf/saxon/expr/Expression.evaluateItem (Lnet/sf/saxon/expr/XPathContext;)Lnet/sf/saxon/om/Item;", "ARETURN",
@@ -39,12 +35,27 @@ public class BytecodeCoreTests
 	}
 
 	[Fact]
+	public void LinesAndDebuggingAnnotationsGoIntoTheCode()
+	{
+		Configuration configuration = new Configuration();
+		configuration.setConfigurationProperty(Feature.DEBUG_BYTE_CODE, true);
+		ListingCompilerService compiler = new ListingCompilerService(HostLanguage.XQUERY, configuration);
+		Expression tail = new TailExpression(Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE), 2);
+		LetExpression let = new LetExpression(1, tail, Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE, 1), new Evaluator(EvaluationMode.CLOSURE), 1);
+		let.setLocation(new Loc("let.xq", 12));
+		Assert.NotNull(compiler.compileToByteCode(let, "debug", Expression.EVALUATE_METHOD));
+		Listing.inOrder(string.Join("\n", compiler.listings), "method evaluateItem", "L0", "LINENUMBER 12 L0", "LDC \"LetExpressionCompiler - compileToItem\"", "POP",
+			"Configuration.makeClosure", "GETSTATIC java/lang/System.err Ljava/io/PrintStream;", "LDC \"created closure\"", "INVOKEVIRTUAL java/io/PrintStream.println (Ljava/lang/String;)V");
+		Assert.DoesNotContain("LDC \"", ListingCompilerService.compile(let, Expression.EVALUATE_METHOD));
+	}
+
+	[Fact]
 	public void NoClassIsGeneratedPastTheConfiguredLimit()
 	{
 		Configuration configuration = new Configuration();
 		configuration.setConfigurationProperty(Feature.MAX_COMPILED_CLASSES, 1);
 		CompilerService compiler = new CompilerService(configuration, HostLanguage.XSLT);
-		Expression expression = variable(AnyItemType.getInstance(), StaticProperty.EXACTLY_ONE);
+		Expression expression = Listing.variable(AnyItemType.getInstance(), StaticProperty.EXACTLY_ONE);
 		Assert.NotNull(compiler.compileToByteCode(expression, "first", Expression.ITERATE_METHOD));
 		Assert.Null(compiler.compileToByteCode(expression, "second", Expression.ITERATE_METHOD));
 	}
@@ -53,9 +64,9 @@ public class BytecodeCoreTests
 	public void FlworPullsEachClauseInOrderAndPushesThemFromLastToFirst()
 	{
 		java.util.List clauses = new java.util.ArrayList();
-		clauses.add(new ForClause(variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE)));
-		clauses.add(new LetClause(variable(AnyNodeTest.getInstance(), StaticProperty.EXACTLY_ONE)));
-		FLWORExpression flwor = new FLWORExpression(clauses, variable(AnyNodeTest.getInstance(), StaticProperty.EXACTLY_ONE));
+		clauses.add(new ForClause(Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE)));
+		clauses.add(new LetClause(Listing.variable(AnyNodeTest.getInstance(), StaticProperty.EXACTLY_ONE)));
+		FLWORExpression flwor = new FLWORExpression(clauses, Listing.variable(AnyNodeTest.getInstance(), StaticProperty.EXACTLY_ONE));
 		string listing = ListingCompilerService.compile(flwor, Expression.ITERATE_METHOD | Expression.PROCESS_METHOD);
 		Listing.inOrder(listing,
 			"method iterate", "NEW net/sf/saxon/expr/flwor/ReturnClauseIterator", "INVOKESPECIAL net/sf/saxon/expr/flwor/SingularityPull.<init> ()V",
@@ -71,7 +82,7 @@ public class BytecodeCoreTests
 	[Fact]
 	public void DocumentSorterWrapsTheBaseIteratorWithItsComparer()
 	{
-		DocumentSorter sorter = new DocumentSorter(variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE), LocalOrderComparer.getInstance());
+		DocumentSorter sorter = new DocumentSorter(Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE), LocalOrderComparer.getInstance());
 		Listing.inOrder(ListingCompilerService.compile(sorter, Expression.ITERATE_METHOD),
 			"NEW net/sf/saxon/expr/sort/DocumentOrderIterator", "DUP", "INVOKEVIRTUAL net/sf/saxon/expr/Expression.iterate",
 			"CHECKCAST net/sf/saxon/expr/sort/LocalOrderComparer",
@@ -80,8 +91,8 @@ public class BytecodeCoreTests
 
 	public static TheoryData<Expression> Tracers = new TheoryData<Expression>
 	{
-		new TraceExpression(variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE)),
-		new ComponentTracer(variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE)),
+		new TraceExpression(Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE)),
+		new ComponentTracer(Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE)),
 	};
 
 	[Theory]
@@ -113,7 +124,7 @@ public class BytecodeCoreTests
 	[Fact]
 	public void AnIteratorGivesItsFirstItemAndPushesEachItem()
 	{
-		DocumentSorter sorter = new DocumentSorter(variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE), LocalOrderComparer.getInstance());
+		DocumentSorter sorter = new DocumentSorter(Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE), LocalOrderComparer.getInstance());
 		string listing = ListingCompilerService.compile(sorter, Expression.EVALUATE_METHOD | Expression.PROCESS_METHOD);
 		Listing.inOrder(listing,
 			"method evaluateItem", "DocumentOrderIterator.<init>", "INVOKEINTERFACE net/sf/saxon/om/SequenceIterator.next ()Lnet/sf/saxon/om/Item;", "ARETURN",
@@ -133,7 +144,7 @@ public class BytecodeCoreTests
 	{
 		ItemType itemType = type == "boolean" ? BuiltInAtomicType.BOOLEAN : type == "double" ? BuiltInAtomicType.DOUBLE : type == "integer" ? BuiltInAtomicType.INTEGER :
 			type == "string" ? BuiltInAtomicType.STRING : type == "node" ? (ItemType)AnyNodeTest.getInstance() : AnyItemType.getInstance();
-		string listing = ListingCompilerService.compile(new DocumentSorter(variable(itemType, cardinality), LocalOrderComparer.getInstance()), Expression.EFFECTIVE_BOOLEAN_VALUE);
+		string listing = ListingCompilerService.compile(new DocumentSorter(Listing.variable(itemType, cardinality), LocalOrderComparer.getInstance()), Expression.EFFECTIVE_BOOLEAN_VALUE);
 		Listing.inOrder(listing, present);
 		foreach (string fragment in absent)
 		{
@@ -167,10 +178,26 @@ public class BytecodeCoreTests
 	{
 		ListingCompilerService compiler = new ListingCompilerService();
 		Generator generator = compiler.beginMethod();
-		new StringValueCompiler().compileToItem(compiler, variable(BuiltInAtomicType.STRING, StaticProperty.ALLOWS_ZERO_OR_ONE));
+		new StringValueCompiler().compileToItem(compiler, Listing.variable(BuiltInAtomicType.STRING, StaticProperty.ALLOWS_ZERO_OR_ONE));
 		Listing.inOrder(compiler.endMethod(generator),
 			"IFNONNULL L0", "POP", "GOTO L1", "L0", "Item.getStringValueCS", "INVOKESTATIC net/sf/saxon/value/StringValue.makeStringValue (Ljava/lang/CharSequence;)Lnet/sf/saxon/value/StringValue;",
 			"GOTO L3", "L1", "ACONST_NULL", "L3");
+	}
+
+	[Fact]
+	public void AnItemGivesItsIteratorPushAndBooleanShapes()
+	{
+		ListingCompilerService compiler = new ListingCompilerService();
+		Generator generator = compiler.beginMethod();
+		Expression expression = Listing.variable(BuiltInAtomicType.STRING, StaticProperty.EXACTLY_ONE);
+		StringValueCompiler stringCompiler = new StringValueCompiler();
+		stringCompiler.compileToIterator(compiler, expression);
+		stringCompiler.compileToPush(compiler, expression);
+		stringCompiler.compileToBoolean(compiler, expression);
+		Listing.inOrder(compiler.endMethod(generator),
+			"StringValue.makeStringValue", "INVOKESTATIC net/sf/saxon/tree/iter/SingletonIterator.makeIterator (Lnet/sf/saxon/om/Item;)Lnet/sf/saxon/om/SequenceIterator;",
+			"StringValue.makeStringValue", "DUP", "IFNULL", "SWAP", "Outputter.append", "GOTO", "POP",
+			"StringValue.makeStringValue", "INVOKESTATIC net/sf/saxon/expr/parser/ExpressionTool.effectiveBooleanValue (Lnet/sf/saxon/om/Item;)Z");
 	}
 
 	[Fact]
@@ -178,7 +205,7 @@ public class BytecodeCoreTests
 	{
 		ListingCompilerService compiler = new ListingCompilerService();
 		Generator generator = compiler.beginMethod();
-		new StringValueCompiler().compileToItem(compiler, variable(BuiltInAtomicType.STRING, StaticProperty.EXACTLY_ONE));
+		new StringValueCompiler().compileToItem(compiler, Listing.variable(BuiltInAtomicType.STRING, StaticProperty.EXACTLY_ONE));
 		string listing = compiler.endMethod(generator);
 		Listing.inOrder(listing, "Item.getStringValueCS", "StringValue.makeStringValue");
 		Assert.DoesNotContain("ACONST_NULL", listing);

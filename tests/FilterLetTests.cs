@@ -16,12 +16,7 @@ using Xunit;
 
 public class FilterLetTests
 {
-	private static VariableReference variable(ItemType type, int cardinality, int slot = 0)
-	{
-		return new VariableReference(slot, type, cardinality);
-	}
-
-	private static readonly Expression nodes = variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE);
+	private static readonly Expression nodes = Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE);
 	private static readonly Expression path = new AxisExpression(AxisInfo.CHILD, NodeKindTest.ELEMENT);
 
 	/// <summary>A predicate that reads the focus, as "position() = 2" or "@code" does.</summary>
@@ -84,7 +79,7 @@ public class FilterLetTests
 		"sequence of two or more items starting with a boolean value", "sequence of two or more items starting with a string value" })]
 	public void PredicateOfUnknownTypeIsTestedAtRunTime(int cardinality, string[] expected)
 	{
-		string listing = filter(nodes, variable(AnyItemType.getInstance(), cardinality, 1));
+		string listing = filter(nodes, Listing.variable(AnyItemType.getInstance(), cardinality, 1));
 		Listing.inOrder(listing, expected);
 		Listing.inOrder(listing, "INSTANCEOF net/sf/saxon/om/NodeInfo", "BooleanValue.getBooleanValue", "StringValue.isZeroLength",
 			"sequence starting with an atomic value other than a boolean, number, or string", "IFEQ", "VariableReference", "EmptyIterator.emptyIterator");
@@ -152,7 +147,7 @@ public class FilterLetTests
 
 	private static LetExpression let(Expression sequence, EvaluationMode mode, int referenceCount)
 	{
-		return new LetExpression(3, sequence, variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE, 3), new Evaluator(mode), referenceCount);
+		return new LetExpression(3, sequence, Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE, 3), new Evaluator(mode), referenceCount);
 	}
 
 	[Fact]
@@ -172,9 +167,9 @@ public class FilterLetTests
 		switch (kind)
 		{
 			case "tail": return new TailExpression(nodes, 3);
-			case "block": return new Block(nodes, variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_ONE, 1), variable(AnyNodeTest.getInstance(), StaticProperty.EXACTLY_ONE, 2));
+			case "block": return new Block(nodes, Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_ONE, 1), Listing.variable(AnyNodeTest.getInstance(), StaticProperty.EXACTLY_ONE, 2));
 			default:
-				Expression expression = variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE);
+				Expression expression = Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE);
 				if (kind != "var")
 				{
 					expression.setExtraProperty(Streamability.POSTURE_AND_SWEEP, new PostureAndSweep(kind == "grounded" ? Posture.GROUNDED : Posture.STRIDED));

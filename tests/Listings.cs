@@ -19,7 +19,7 @@ public class ListingCompilerService : CompilerService
 	public readonly List<string> listings = new List<string>();
 	private ClassWriter directClass;
 
-	public ListingCompilerService(HostLanguage hostLanguage = HostLanguage.XQUERY) : base(new Configuration(), hostLanguage)
+	public ListingCompilerService(HostLanguage hostLanguage = HostLanguage.XQUERY, Configuration configuration = null) : base(configuration ?? new Configuration(), hostLanguage)
 	{
 	}
 
@@ -61,6 +61,11 @@ public class ListingCompilerService : CompilerService
 
 public static class Listing
 {
+	public static VariableReference variable(net.sf.saxon.type.ItemType type, int cardinality, int slot = 0)
+	{
+		return new VariableReference(slot, type, cardinality);
+	}
+
 	/// <summary>Asserts that the fragments stand in the listing in this order.</summary>
 	public static void inOrder(string listing, params string[] fragments)
 	{

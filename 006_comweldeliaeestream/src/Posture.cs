@@ -7,9 +7,6 @@ namespace com.weldelia.ee.stream
 	public enum Posture
 	{
 		GROUNDED,
-		STRIDED,
-		CRAWLING,
-		CLIMBING,
-		ROAMING
+		STRIDED
 	}
 }

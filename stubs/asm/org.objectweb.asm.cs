@@ -18,7 +18,6 @@ namespace org.objectweb.asm
 		public static readonly Type BOOLEAN_TYPE = new Type("Z");
 		public static readonly Type INT_TYPE = new Type("I");
 		public static readonly Type LONG_TYPE = new Type("J");
-		public static readonly Type DOUBLE_TYPE = new Type("D");
 
 		private readonly string descriptor;
 

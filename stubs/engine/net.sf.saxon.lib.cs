@@ -57,5 +57,5 @@ namespace net.sf.saxon.s9api
 		int getLineNumber();
 	}
 
-	public enum HostLanguage { XSLT, XQUERY, XPATH, XML_SCHEMA }
+	public enum HostLanguage { XSLT, XQUERY }
 }

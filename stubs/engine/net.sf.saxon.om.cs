@@ -50,7 +50,7 @@ namespace net.sf.saxon.om
 		GroundedValue materialize() { return SequenceExtent.makeSequenceExtent(this); }
 		java.util.EnumSet getProperties() { return java.util.EnumSet.noneOf(typeof(Property)); }
 
-		public enum Property { GROUNDED, LAST_POSITION_FINDER, LOOKAHEAD }
+		public enum Property { GROUNDED }
 	}
 
 	/// <summary>An iterator that knows its current item and position.</summary>

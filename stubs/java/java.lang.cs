@@ -279,10 +279,8 @@ namespace java.lang.reflect
 
 		internal Field(FieldInfo field) { this.field = field; }
 
-		public string getName() { return field.Name; }
 		public Class getDeclaringClass() { return field.DeclaringType; }
 		public Class getType() { return field.FieldType; }
-		public int getModifiers() { return field.IsStatic ? Modifier.STATIC : 0; }
 	}
 }
 
