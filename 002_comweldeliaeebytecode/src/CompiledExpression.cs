@@ -18,11 +18,6 @@ namespace com.weldelia.ee.bytecode
 			this.generatedClass = generatedClass;
 		}
 
-		public virtual Expression getExpression()
-		{
-			return expression;
-		}
-
 		public virtual java.lang.Class getGeneratedClass()
 		{
 			return generatedClass;

@@ -39,7 +39,7 @@ namespace java.util
 	}
 
 	/// <summary>A Java iterator over a .NET enumerator.</summary>
-	public sealed class EnumeratorIterator : Iterator
+	internal sealed class EnumeratorIterator : Iterator
 	{
 		private readonly IEnumerator<object> enumerator;
 		private bool ahead;
