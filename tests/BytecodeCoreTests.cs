@@ -99,17 +99,14 @@ public class BytecodeCoreTests
 	[MemberData(nameof(Tracers))]
 	public void TracingEntersBeforeTheChildAndLeavesAfterIt(Expression tracer)
 	{
-		string[] guardedEnter = { "INVOKEVIRTUAL net/sf/saxon/Controller.isTracing ()Z", "IFEQ", "INVOKEVIRTUAL net/sf/saxon/Controller.getTraceListener",
-			"INVOKEINTERFACE net/sf/saxon/lib/TraceListener.enter (Lnet/sf/saxon/trace/Traceable;Ljava/util/Map;Lnet/sf/saxon/expr/XPathContext;)V" };
-		string[] guardedLeave = { "INVOKEVIRTUAL net/sf/saxon/Controller.isTracing ()Z", "IFEQ", "INVOKEINTERFACE net/sf/saxon/lib/TraceListener.leave (Lnet/sf/saxon/trace/Traceable;)V" };
 		string listing = ListingCompilerService.compile(tracer, Expression.EVALUATE_METHOD | Expression.ITERATE_METHOD | Expression.PROCESS_METHOD);
-		foreach (string child in new[] { "Expression.evaluateItem", "Expression.iterate", "Expression.process" })
+		foreach (string shape in new[] { "evaluateItem", "iterate", "process" })
 		{
-			string[] expected = new string[guardedEnter.Length + 1 + guardedLeave.Length];
-			guardedEnter.CopyTo(expected, 0);
-			expected[guardedEnter.Length] = child;
-			guardedLeave.CopyTo(expected, guardedEnter.Length + 1);
-			Listing.inOrder(Listing.method(listing, child.Split('.')[1]), expected);
+			Listing.inOrder(Listing.method(listing, shape),
+				"INVOKEVIRTUAL net/sf/saxon/Controller.isTracing ()Z", "IFEQ", "INVOKEVIRTUAL net/sf/saxon/Controller.getTraceListener",
+				"INVOKEINTERFACE net/sf/saxon/lib/TraceListener.enter (Lnet/sf/saxon/trace/Traceable;Ljava/util/Map;Lnet/sf/saxon/expr/XPathContext;)V",
+				"Expression." + shape,
+				"INVOKEVIRTUAL net/sf/saxon/Controller.isTracing ()Z", "IFEQ", "INVOKEINTERFACE net/sf/saxon/lib/TraceListener.leave (Lnet/sf/saxon/trace/Traceable;)V");
 		}
 	}
 

@@ -381,16 +381,12 @@ namespace com.weldelia.ee.bytecode.util
 		{
 			bool push = method == Expression.PROCESS_METHOD;
 			Type context = Type.getType(ClassLiteral<XPathContext>.Value);
-			string descriptor =
-				method == Expression.EVALUATE_METHOD ? Type.getMethodDescriptor(Type.getType(ClassLiteral<Item>.Value), context) :
-				method == Expression.ITERATE_METHOD ? Type.getMethodDescriptor(Type.getType(ClassLiteral<SequenceIterator>.Value), context) :
-				push ? Type.getMethodDescriptor(Type.VOID_TYPE, Type.getType(ClassLiteral<Outputter>.Value), context) :
-				Type.getMethodDescriptor(Type.BOOLEAN_TYPE, context);
-			string methodName =
-				method == Expression.EVALUATE_METHOD ? "evaluateItem" :
-				method == Expression.ITERATE_METHOD ? "iterate" :
-				push ? "process" : "effectiveBooleanValue";
-			Generator generator = new Generator(Opcodes.ACC_PUBLIC, new AsmMethod(methodName, descriptor), true, classVisitor);
+			AsmMethod signature =
+				method == Expression.EVALUATE_METHOD ? new AsmMethod("evaluateItem", Type.getMethodDescriptor(Type.getType(ClassLiteral<Item>.Value), context)) :
+				method == Expression.ITERATE_METHOD ? new AsmMethod("iterate", Type.getMethodDescriptor(Type.getType(ClassLiteral<SequenceIterator>.Value), context)) :
+				push ? new AsmMethod("process", Type.getMethodDescriptor(Type.VOID_TYPE, Type.getType(ClassLiteral<Outputter>.Value), context)) :
+				new AsmMethod("effectiveBooleanValue", Type.getMethodDescriptor(Type.BOOLEAN_TYPE, context));
+			Generator generator = new Generator(Opcodes.ACC_PUBLIC, signature, true, classVisitor);
 			int contextVar = generator.newLocal(ClassLiteral<XPathContext>.Value);
 			int outputterVar = push ? generator.newLocal(ClassLiteral<Outputter>.Value) : -1;
 			pushNewMethodInfo(generator, push, contextVar, outputterVar);
@@ -401,15 +397,15 @@ namespace com.weldelia.ee.bytecode.util
 			}
 			initNewMethod(generator, push);
 			ExpressionCompiler.visitLineNumber(this, generator, expression);
-			switch (methodName)
+			switch (method)
 			{
-				case "evaluateItem":
+				case Expression.EVALUATE_METHOD:
 					compileToItem(expression);
 					break;
-				case "iterate":
+				case Expression.ITERATE_METHOD:
 					compileToIterator(expression);
 					break;
-				case "process":
+				case Expression.PROCESS_METHOD:
 					compileToPush(expression);
 					break;
 				default:
