@@ -28,7 +28,7 @@ namespace net.sf.saxon.@event
 
 		public virtual string getSystemId() { return systemId; }
 		public virtual void setSystemId(string systemId) { this.systemId = systemId; }
-		public virtual bool usesTypeAnnotations() { return false; }
+		public virtual bool usesTypeAnnotations() => throw Host.evaluates("usesTypeAnnotations");
 
 		public virtual void startDocument(int properties) => throw Host.evaluates("startDocument");
 		public virtual void endDocument() => throw Host.evaluates("endDocument");
