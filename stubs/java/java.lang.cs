@@ -35,10 +35,15 @@ namespace java.lang
 	/// </summary>
 	public sealed class Class
 	{
-		private static readonly Dictionary<global::System.Type, string> primitives = new Dictionary<global::System.Type, string>
+		private static readonly Dictionary<global::System.Type, string> primitiveNames = new Dictionary<global::System.Type, string>
 		{
-			{ typeof(int), "int I" }, { typeof(long), "long J" }, { typeof(bool), "boolean Z" }, { typeof(void), "void V" },
-			{ typeof(double), "double D" }, { typeof(float), "float F" }, { typeof(byte), "byte B" }, { typeof(char), "char C" }, { typeof(short), "short S" }
+			{ typeof(int), "int" }, { typeof(long), "long" }, { typeof(bool), "boolean" }, { typeof(void), "void" },
+			{ typeof(double), "double" }, { typeof(float), "float" }, { typeof(byte), "byte" }, { typeof(char), "char" }, { typeof(short), "short" }
+		};
+		private static readonly Dictionary<string, string> primitiveDescriptors = new Dictionary<string, string>
+		{
+			{ "int", "I" }, { "long", "J" }, { "boolean", "Z" }, { "void", "V" },
+			{ "double", "D" }, { "float", "F" }, { "byte", "B" }, { "char", "C" }, { "short", "S" }
 		};
 		private const BindingFlags PUBLIC = BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
 
@@ -128,9 +133,9 @@ namespace java.lang
 			{
 				return descriptor(t).Replace('/', '.');
 			}
-			if (primitives.TryGetValue(t, out string primitive))
+			if (primitiveNames.TryGetValue(t, out string primitive))
 			{
-				return primitive.Split(' ')[0];
+				return primitive;
 			}
 			return t == typeof(string) ? "java.lang.String" : t == typeof(object) ? "java.lang.Object" : t.FullName.Replace('+', '$');
 		}
@@ -138,21 +143,14 @@ namespace java.lang
 		/// <summary>The JVM descriptor of a type, with internal names ('/').</summary>
 		internal static string descriptor(global::System.Type t)
 		{
-			if (t.IsArray)
-			{
-				return "[" + descriptor(t.GetElementType());
-			}
-			return primitives.TryGetValue(t, out string primitive) ? primitive.Split(' ')[1] : descriptor(javaName(t));
+			return t.IsArray ? "[" + descriptor(t.GetElementType()) : descriptor(javaName(t));
 		}
 
 		internal static string descriptor(string javaName)
 		{
-			foreach (string primitive in primitives.Values)
+			if (primitiveDescriptors.TryGetValue(javaName, out string primitive))
 			{
-				if (primitive.Split(' ')[0] == javaName)
-				{
-					return primitive.Split(' ')[1];
-				}
+				return primitive;
 			}
 			return javaName.StartsWith("[") ? javaName.Replace('.', '/') : "L" + javaName.Replace('.', '/') + ";";
 		}
