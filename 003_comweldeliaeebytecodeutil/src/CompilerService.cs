@@ -26,6 +26,7 @@ namespace com.weldelia.ee.bytecode.util
 	public class CompilerService
 	{
 		private const string STATICS = "statics";
+		private const string STATICS_DESCRIPTOR = "[Ljava/lang/Object;";
 		private static int uniqueNumber;
 
 		private readonly Configuration configuration;
@@ -103,7 +104,7 @@ namespace com.weldelia.ee.bytecode.util
 		/// </summary>
 		public virtual void pushNewClassInfo(string className, Class superclass, ClassWriter classWriter)
 		{
-			classWriter.visitField(Opcodes.ACC_PUBLIC | Opcodes.ACC_STATIC, STATICS, "[Ljava/lang/Object;", null, null);
+			classWriter.visitField(Opcodes.ACC_PUBLIC | Opcodes.ACC_STATIC, STATICS, STATICS_DESCRIPTOR, null, null);
 			classes.Push(new ClassInfo(className));
 		}
 
@@ -132,7 +133,7 @@ namespace com.weldelia.ee.bytecode.util
 				classInfo.statics.Add(value);
 			}
 			Generator generator = getCurrentGenerator();
-			generator.getStatic(Type.getObjectType(classInfo.name), STATICS, Type.getType("[Ljava/lang/Object;"));
+			generator.getStatic(Type.getObjectType(classInfo.name), STATICS, Type.getType(STATICS_DESCRIPTOR));
 			generator.push(index);
 			generator.arrayLoad(Type.getType(ClassLiteral<object>.Value));
 			generator.checkCast(Type.getType(value.GetType()));
