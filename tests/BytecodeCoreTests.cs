@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using com.weldelia.ee.bytecode;
 using com.weldelia.ee.bytecode.util;
 using ikvm.@internal;
@@ -47,6 +48,25 @@ public class BytecodeCoreTests
 		Listing.inOrder(string.Join("\n", compiler.listings), "method evaluateItem", "L0", "LINENUMBER 12 L0", "LDC \"LetExpressionCompiler - compileToItem\"", "POP",
 			"Configuration.makeClosure", "GETSTATIC java/lang/System.err Ljava/io/PrintStream;", "LDC \"created closure\"", "INVOKEVIRTUAL java/io/PrintStream.println (Ljava/lang/String;)V");
 		Assert.DoesNotContain("LDC \"", ListingCompilerService.compile(let, Expression.EVALUATE_METHOD));
+	}
+
+	/// <summary>The static value at the index that the listing loads before casting it to the type.</summary>
+	private static object loadedStatic(java.lang.Class generated, string listing, string type)
+	{
+		Match load = Regex.Match(listing, @"GETSTATIC \S+\.statics \S+\s+ICONST_(\d)\s+AALOAD\s+CHECKCAST " + Regex.Escape(type) + "\n");
+		Assert.True(load.Success, "no static of type " + type + " in\n" + listing);
+		return ((object[])generated.getField("statics").get(null))[int.Parse(load.Groups[1].Value)];
+	}
+
+	[Fact]
+	public void TheGeneratedClassHoldsTheStaticValuesItsCodeLoads()
+	{
+		ListingCompilerService compiler = new ListingCompilerService();
+		Expression predicate = new FilterLetTests.FocusPredicate(BuiltInAtomicType.BOOLEAN, StaticProperty.EXACTLY_ONE);
+		CompiledExpression compiled = compiler.compileToByteCode(new FilterExpression(Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE), predicate), "run", Expression.ITERATE_METHOD);
+		java.lang.Class iterator = (java.lang.Class)loadedStatic(compiled.getGeneratedClass(), compiler.listings[1], "java/lang/Class");
+		Assert.StartsWith("gen_CompiledFilterIterator_", iterator.getName());
+		Assert.Same(predicate, loadedStatic(iterator, compiler.listings[0], "FilterLetTests$FocusPredicate"));
 	}
 
 	[Fact]

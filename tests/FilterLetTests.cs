@@ -20,7 +20,7 @@ public class FilterLetTests
 	private static readonly Expression path = new AxisExpression(AxisInfo.CHILD, NodeKindTest.ELEMENT);
 
 	/// <summary>A predicate that reads the focus, as "position() = 2" or "@code" does.</summary>
-	private sealed class FocusPredicate : Expression
+	internal sealed class FocusPredicate : Expression
 	{
 		private readonly ItemType type;
 		private readonly int cardinality;

@@ -109,14 +109,17 @@ namespace com.weldelia.ee.bytecode.util
 		}
 
 		/// <summary>
-		/// Has the generated class defined by the host's class loader, and ends it.
+		/// Has the generated class defined by the host's class loader, gives it its table of static
+		/// values, and ends it.
 		/// </summary>
 		public virtual Class makeClass(ClassWriter classWriter, string className)
 		{
-			classes.Pop();
+			ClassInfo classInfo = classes.Pop();
 			byte[] bytes = classWriter.toByteArray();
 			generatedClasses++;
-			return classLoader.defineClass(className, bytes, 0, bytes.Length);
+			Class generated = classLoader.defineClass(className, bytes, 0, bytes.Length);
+			generated.getField(STATICS).set(null, classInfo.statics.ToArray());
+			return generated;
 		}
 
 		/// <summary>

@@ -49,6 +49,8 @@ namespace java.lang
 
 		internal readonly global::System.Type type;
 		private readonly string name;
+		/// <summary>The values of the static fields of a class defined from bytes.</summary>
+		internal readonly Dictionary<string, object> staticValues;
 
 		private Class(global::System.Type type)
 		{
@@ -56,10 +58,11 @@ namespace java.lang
 			name = javaName(type);
 		}
 
-		/// <summary>A class generated as bytes, which the JVM host defines.</summary>
-		internal Class(string name)
+		/// <summary>A class generated as bytes, which the JVM host defines, with the static fields that they declare.</summary>
+		internal Class(string name, IEnumerable<string> staticFields)
 		{
 			this.name = name;
+			staticValues = staticFields.ToDictionary(f => f, f => (object)null);
 		}
 
 		public static implicit operator Class(global::System.Type type)
@@ -94,6 +97,10 @@ namespace java.lang
 
 		public reflect.Field getField(string name)
 		{
+			if (staticValues != null && staticValues.ContainsKey(name))
+			{
+				return new reflect.Field(this, name);
+			}
 			FieldInfo field = members(t => t.GetFields(PUBLIC)).FirstOrDefault(f => f.Name == name);
 			if (field == null)
 			{
@@ -165,13 +172,15 @@ namespace java.lang
 
 	/// <summary>
 	/// Defines classes from their bytes. The JVM host reads the bytes; here a defined class is
-	/// known by its name.
+	/// known by its name and the static fields that its listing declares ("  field name descriptor").
 	/// </summary>
 	public class ClassLoader
 	{
 		public virtual Class defineClass(string name, byte[] b, int off, int len)
 		{
-			return new Class(name);
+			IEnumerable<string> fields = global::System.Text.Encoding.UTF8.GetString(b, off, len).Split('\n')
+				.Where(line => line.StartsWith("  field ")).Select(line => line.Split(' ')[3]);
+			return new Class(name, fields);
 		}
 	}
 
@@ -271,14 +280,39 @@ namespace java.lang.reflect
 		public Class[] getParameterTypes() { return constructor.GetParameters().Select(p => (Class)p.ParameterType).ToArray(); }
 	}
 
+	/// <summary>A field of a .NET type, or a static field of a class defined from bytes.</summary>
 	public sealed class Field
 	{
 		private readonly FieldInfo field;
+		private readonly Class definedClass;
+		private readonly string name;
 
 		internal Field(FieldInfo field) { this.field = field; }
+		internal Field(Class definedClass, string name)
+		{
+			this.definedClass = definedClass;
+			this.name = name;
+		}
 
 		public Class getDeclaringClass() { return field.DeclaringType; }
 		public Class getType() { return field.FieldType; }
+
+		public object get(object obj)
+		{
+			return field != null ? field.GetValue(obj) : definedClass.staticValues[name];
+		}
+
+		public void set(object obj, object value)
+		{
+			if (field != null)
+			{
+				field.SetValue(obj, value);
+			}
+			else
+			{
+				definedClass.staticValues[name] = value;
+			}
+		}
 	}
 }
 
