@@ -42,7 +42,7 @@ public class BytecodeCoreTests
 		configuration.setConfigurationProperty(Feature.DEBUG_BYTE_CODE, true);
 		ListingCompilerService compiler = new ListingCompilerService(HostLanguage.XQUERY, configuration);
 		Expression tail = new TailExpression(Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE), 2);
-		LetExpression let = new LetExpression(1, tail, Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE, 1), new Evaluator(EvaluationMode.CLOSURE), 1);
+		LetExpression let = new LetExpression(1, tail, Listing.variable(AnyNodeTest.getInstance(), StaticProperty.ALLOWS_ZERO_OR_MORE, 1), new Evaluator(EvaluationMode.LAZY_TAIL), 1);
 		let.setLocation(new Loc("let.xq", 12));
 		Assert.NotNull(compiler.compileToByteCode(let, "debug", Expression.EVALUATE_METHOD));
 		Listing.inOrder(string.Join("\n", compiler.listings), "method evaluateItem", "L0", "LINENUMBER 12 L0", "LDC \"LetExpressionCompiler - compileToItem\"", "POP",

@@ -46,7 +46,7 @@ public class FilterLetTests
 	{
 		Listing.inOrder(filter(nodes, new Literal(Int64Value.makeIntegerValue(3))),
 			"ICONST_3", "ISTORE", "VariableReference.evaluateVariable", "DUP", "INSTANCEOF net/sf/saxon/value/MemoClosure", "IFEQ",
-			"ILOAD", "ICONST_1", "ISUB", "INVOKEVIRTUAL net/sf/saxon/value/MemoClosure.itemAt (I)Lnet/sf/saxon/om/Item;", "INVOKEINTERFACE net/sf/saxon/om/Sequence.iterate",
+			"ILOAD", "ICONST_1", "ISUB", "INVOKEVIRTUAL net/sf/saxon/value/MemoClosure.itemAt (I)Lnet/sf/saxon/om/Item;", "DUP", "IFNULL", "INVOKEINTERFACE net/sf/saxon/om/Sequence.iterate",
 			"INVOKEINTERFACE net/sf/saxon/om/Sequence.materialize", "INVOKEINTERFACE net/sf/saxon/om/GroundedValue.itemAt (I)Lnet/sf/saxon/om/Item;", "IFNULL",
 			"INVOKESTATIC net/sf/saxon/tree/iter/SingletonIterator.makeIterator", "POP", "EmptyIterator.emptyIterator");
 	}
@@ -64,9 +64,10 @@ public class FilterLetTests
 	[InlineData("0", false)]
 	[InlineData("false", false)]
 	[InlineData("true", true)]
+	[InlineData("5000000000", false)]
 	public void ConstantPredicateKeepsTheSelectOrGivesTheEmptyIterator(string predicate, bool keeps)
 	{
-		GroundedValue value = predicate == "0" ? Int64Value.makeIntegerValue(0) : predicate == "true" ? BooleanValue.TRUE : (GroundedValue)BooleanValue.FALSE;
+		GroundedValue value = predicate == "true" ? BooleanValue.TRUE : predicate == "false" ? BooleanValue.FALSE : (GroundedValue)Int64Value.makeIntegerValue(long.Parse(predicate));
 		string listing = filter(path, new Literal(value));
 		Assert.Contains("EmptyIterator.emptyIterator", listing);
 		Assert.Equal(keeps, listing.Contains("Expression.iterate"));
@@ -179,14 +180,14 @@ public class FilterLetTests
 	}
 
 	[Theory]
-	[InlineData(EvaluationMode.LAZY_TAIL, 1, "var", new[] { "Expression.iterate", "SequenceIterator.materialize" })]
 	[InlineData(EvaluationMode.MEMO_CLOSURE, 1, "var", new[] { "NEW net/sf/saxon/value/Closure", "Closure.<init> ()V", "DUP", "CHECKCAST com/weldelia/ee/bytecode/CompiledExpression",
 		"DUP_X1", "Closure.setExpression", "XPathContext.newContext", "DUP_X1", "Closure.setSavedXPathContext", "Closure.saveContext", "ALOAD" })]
 	[InlineData(EvaluationMode.MEMO_CLOSURE, 2, "var", new[] { "NEW net/sf/saxon/value/MemoClosure", "Closure.setExpression", "Closure.saveContext" })]
 	[InlineData(EvaluationMode.SHARED_APPEND, 1, "var", new[] { "NEW net/sf/saxon/value/MemoClosure", "Closure.saveContext" })]
 	[InlineData(EvaluationMode.SHARED_APPEND, 10000, "var", new[] { "CHECKCAST net/sf/saxon/expr/VariableReference", "SIPUSH 10000",
 		"INVOKESTATIC net/sf/saxon/value/Closure.make (Lnet/sf/saxon/expr/Expression;Lnet/sf/saxon/expr/XPathContext;I)Lnet/sf/saxon/om/Sequence;" })]
-	[InlineData(EvaluationMode.CLOSURE, 1, "tail", new[] { "Expression.iterate", "SequenceIterator.materialize", "INSTANCEOF net/sf/saxon/value/MemoClosure",
+	[InlineData(EvaluationMode.CLOSURE, 1, "var", new[] { "NEW net/sf/saxon/value/Closure", "Closure.setExpression", "Closure.saveContext" })]
+	[InlineData(EvaluationMode.LAZY_TAIL, 1, "tail", new[] { "Expression.iterate", "SequenceIterator.materialize", "INSTANCEOF net/sf/saxon/value/MemoClosure",
 		"Sequence.materialize", "INSTANCEOF net/sf/saxon/value/IntegerRange", "IntegerRange.getStart ()J", "LDC 2L", "LADD", "IntegerRange.getEnd ()J",
 		"LCMP", "IFNE", "Int64Value.makeIntegerValue (J)", "LCMP", "IFLT", "EmptySequence.getInstance", "IntegerRange.<init> (JJ)V",
 		"INSTANCEOF net/sf/saxon/om/GroundedValue", "GroundedValue.getLength ()I", "ICONST_3", "ISUB", "ICONST_1", "IADD", "ICONST_2", "SWAP",
@@ -199,7 +200,8 @@ public class FilterLetTests
 	[InlineData(EvaluationMode.MAYBE_REUSABLE_CLOSURE, 1, "var", new[] { "VariableReference.evaluateVariable", "DUP", "INSTANCEOF net/sf/saxon/value/Closure", "IFEQ",
 		"CHECKCAST net/sf/saxon/value/Closure", "Closure.iterate", "SequenceIterator.materialize" })]
 	[InlineData(EvaluationMode.EVALUATE_SINGLETON_CLOSURE, 1, "var", new[] { "Expression.evaluateItem", "DUP", "IFNONNULL", "POP", "EmptySequence.getInstance" })]
-	[InlineData(EvaluationMode.LAZY_SEQUENCE, 1, "var", new[] { "Expression.evaluateItem", "ASTORE" })]
+	[InlineData(EvaluationMode.LAZY_SEQUENCE, 1, "var", new[] { "NEW net/sf/saxon/value/LazySequence", "DUP", "Expression.iterate",
+		"LazySequence.<init> (Lnet/sf/saxon/om/SequenceIterator;)V", "ASTORE" })]
 	[InlineData(EvaluationMode.ITERATE_AND_MATERIALIZE, 1, "var", new[] { "Expression.iterate", "SequenceIterator.materialize" })]
 	[InlineData(EvaluationMode.UNDECIDED, 10000, "var", new[] { "Expression.iterate", "INVOKESTATIC com/weldelia/ee/optim/SearchableValue.makeSearchableValue" })]
 	[InlineData(EvaluationMode.MAKE_APPEND_EXPRESSION, 1, "var", new[] { "Controller.allocateSequenceOutputter", "Expression.process", "SequenceCollector.close",

@@ -219,8 +219,7 @@ namespace com.weldelia.ee.bytecode
 			}
 			catch (Exception)
 			{
-				java.lang.System.err.println(
-					"**** endMethod failed");
+				throw new CannotCompileException(join1);
 			}
 			compiler.popCurrentMethodInfo();
 			classVisitor.visitEnd();
@@ -525,7 +524,7 @@ namespace com.weldelia.ee.bytecode
 						{
 							num2 = Integer.parseInt(value.getStringValue());
 						}
-						catch (XPathException)
+						catch (NumberFormatException)
 						{
 							currentGenerator.invokeStaticMethod(ClassLiteral<EmptyIterator>.Value, "emptyIterator", new Class[0]);
 							return;
@@ -555,13 +554,15 @@ namespace com.weldelia.ee.bytecode
 									ClassLiteral<MemoClosure>.Value,
 									"itemAt",
 									new Class[] { Integer.TYPE });
+								LabelInfo labelInfo6 = currentMethod.newLabel("nullItem2_FilterExpr");
+								currentGenerator.dup();
+								currentGenerator.ifNull(labelInfo6.label());
 								currentGenerator.invokeInstanceMethod(
 									ClassLiteral<Sequence>.Value,
 									"iterate",
 									new Class[0]);
 								currentGenerator.goTo(labelInfo);
 								currentMethod.placeLabel(labelInfo5);
-								LabelInfo labelInfo6 = currentMethod.newLabel("nullItem2_FilterExpr");
 								currentGenerator.invokeInstanceMethod(
 									ClassLiteral<Sequence>.Value,
 									"materialize",
@@ -731,7 +732,7 @@ namespace com.weldelia.ee.bytecode
 					}
 					Affinity affinity2 = typeHierarchy.relationship(
 						actionExpression.getItemType(), BuiltInAtomicType.INTEGER);
-					if (affinity2 != Affinity.SAME_TYPE && affinity != Affinity.SUBSUMED_BY)
+					if (affinity2 != Affinity.SAME_TYPE && affinity2 != Affinity.SUBSUMED_BY)
 					{
 						currentGenerator.loadLocal(itemVar);
 						currentGenerator.checkClass(ClassLiteral<NumericValue>.Value);

@@ -46,14 +46,14 @@ namespace com.weldelia.ee.bytecode
 			ExpressionCompiler.visitLineNumber(compiler, generator, exp);
 			switch (evaluationMode)
 			{
-				// LAZY_TAIL and EAGER both evaluate straight to a sequence.
-				case EvaluationMode.LAZY_TAIL:
+				// EAGER evaluates straight to a sequence.
 				case EvaluationMode.EAGER:
 				{
 					compiler.compileToSequence(exp);
 					break;
 				}
 				case EvaluationMode.MEMO_CLOSURE:
+				case EvaluationMode.CLOSURE:
 				{
 					makeClosure(compiler, exp, refCount, generator, method);
 					break;
@@ -65,9 +65,9 @@ namespace com.weldelia.ee.bytecode
 					makeClosure(compiler, exp, refCount != 1 ? refCount : 10, generator, method);
 					break;
 				}
-				case EvaluationMode.CLOSURE:
+				case EvaluationMode.LAZY_TAIL:
 				{
-					// CLOSURE expects a TailExpression over a VariableReference, and other shapes
+					// LAZY_TAIL expects a TailExpression over a VariableReference, and other shapes
 					// fail these casts. The variable is read eagerly, then the tail is taken
 					// according to the value's type.
 					TailExpression tail = (TailExpression)exp;
@@ -270,7 +270,10 @@ namespace com.weldelia.ee.bytecode
 				case EvaluationMode.LAZY_SEQUENCE:
 				{
 					ExpressionCompiler.visitLineNumber(compiler, generator, exp);
-					compiler.compileToItem(exp);
+					generator.newInstance(typeof(net.sf.saxon.value.LazySequence));
+					generator.dup();
+					compiler.compileToIterator(exp);
+					generator.invokeConstructor(typeof(net.sf.saxon.value.LazySequence), typeof(net.sf.saxon.om.SequenceIterator));
 					break;
 				}
 				case EvaluationMode.ITERATE_AND_MATERIALIZE:
@@ -476,7 +479,7 @@ namespace com.weldelia.ee.bytecode
 				generator.dupX1();
 				generator.invokeInstanceMethod(typeof(net.sf.saxon.value.Closure), "setSavedXPathContext", typeof(net.sf.saxon.expr.XPathContextMajor));
 				// saveContext receives the fresh context from newContext, not the caller's context
-				// as in the CLOSURE case.
+				// as in the LAZY_TAIL case.
 				generator.invokeInstanceMethod(typeof(net.sf.saxon.value.Closure), "saveContext", typeof(net.sf.saxon.expr.Expression), typeof(net.sf.saxon.expr.XPathContext));
 				// The closure is reloaded as the result. Releasing the slot afterwards only
 				// affects slot reuse during compilation.

@@ -147,6 +147,16 @@ namespace net.sf.saxon.value
 		public SingletonClosure(Expression expression, XPathContext context) { saveContext(expression, context); }
 	}
 
+	/// <summary>A sequence whose items are read from its iterator as they are wanted.</summary>
+	public class LazySequence : Sequence
+	{
+		private readonly SequenceIterator iterator;
+
+		public LazySequence(SequenceIterator iterator) { this.iterator = iterator; }
+
+		public virtual SequenceIterator iterate() { return iterator; }
+	}
+
 	/// <summary>The integers from start to end.</summary>
 	public class IntegerRange
 	{
