@@ -459,9 +459,9 @@ namespace com.weldelia.ee.bytecode
 			object obj30 = gen;
 			num2 = num1;
 			CopyCompiler.loadLocal(obj30, num2);
-			// The new element is annotated AnyType when getValidationAction() returns 3, and
+			// The new element is annotated AnyType when getValidationAction() returns PRESERVE, and
 			// Untyped otherwise.
-			java.lang.Enum @enum = expression.getValidationAction() != 3 ? (java.lang.Enum)net.sf.saxon.type.Untyped.getInstance() : net.sf.saxon.type.AnyType.getInstance();
+			java.lang.Enum @enum = expression.getValidationAction() != net.sf.saxon.lib.Validation.PRESERVE ? (java.lang.Enum)net.sf.saxon.type.Untyped.getInstance() : net.sf.saxon.type.AnyType.getInstance();
 			ExpressionCompiler.allocateStatic(compiler, @enum);
 			ExpressionCompiler.allocateStatic(compiler, location);
 			object obj32 = gen;

@@ -96,9 +96,9 @@ namespace com.weldelia.ee.bytecode
 			ExpressionCompiler.visitAnnotation(compiler, "ElementCreator-push");
 			ExpressionCompiler.visitLineNumber(compiler, currentGenerator, expression);
 			ElementCreator elementCreator = (ElementCreator) expression;
-			// Only validation action 3 annotates the element as AnyType, and every other action
+			// Only validation action PRESERVE annotates the element as AnyType, and every other action
 			// gives Untyped.
-			net.sf.saxon.type.SchemaType schemaType = ((elementCreator.getValidationAction() != 3) ? ((SchemaType) Untyped.getInstance()) : ((SchemaType) AnyType.getInstance()));
+			net.sf.saxon.type.SchemaType schemaType = ((elementCreator.getValidationAction() != Validation.PRESERVE) ? ((SchemaType) Untyped.getInstance()) : ((SchemaType) AnyType.getInstance()));
 			// A value of -1 means no name local was allocated, and startElement then pushes the
 			// name afresh.
 			int local = -1;

@@ -119,7 +119,7 @@ namespace com.weldelia.ee.bytecode
 					labelInfo = currentMethod.newLabel("notString_compileStringCheck2");
 					generator.loadLocal(localStoreObject);
 					generator.instanceOf(AsmType.getType(ClassLiteral<StringValue>.Value));
-					generator.ifZCmp(153, labelInfo.label());
+					generator.ifZCmp(GeneratorAdapter.EQ, labelInfo.label());
 				}
 				generator.loadLocal(localStoreObject);
 				generator.checkClass(ClassLiteral<StringValue>.Value);
@@ -152,8 +152,8 @@ namespace com.weldelia.ee.bytecode
 			ClassVisitor classVisitor = (ClassVisitor)compiler.makeAnnotatedTraceClassVisitor(classWriter, text);
 			classVisitor.visitSource(join1.getLocation().getSystemId(), null);
 			classVisitor.visit(
-				49,
-				1,
+				Opcodes.V1_5,
+				Opcodes.ACC_PUBLIC,
 				text,
 				null,
 				"com/weldelia/ee/bytecode/iter/CompiledFilterIterator",
@@ -163,7 +163,7 @@ namespace com.weldelia.ee.bytecode
 				ClassLiteral<CompiledFilterIterator>.Value,
 				classWriter);
 			Method method = Method.getMethod("void <init> ()");
-			Generator generator = new Generator(1, method, false, classVisitor);
+			Generator generator = new Generator(Opcodes.ACC_PUBLIC, method, false, classVisitor);
 			generator.loadThis();
 			generator.invokeConstructor(
 				AsmType.getType(ClassLiteral<CompiledFilterIterator>.Value),
@@ -171,7 +171,7 @@ namespace com.weldelia.ee.bytecode
 			generator.returnValue();
 			generator.endMethod();
 			method = Method.getMethod("boolean matches()");
-			generator = new Generator(1, method, true, classVisitor);
+			generator = new Generator(Opcodes.ACC_PUBLIC, method, true, classVisitor);
 			int contextVar = generator.newLocal(ClassLiteral<XPathContext>.Value);
 			compiler.pushNewMethodInfo(
 				generator,
@@ -192,7 +192,7 @@ namespace com.weldelia.ee.bytecode
 				.getConfiguration()
 				.getTypeHierarchy();
 			ItemType itemType = join1.getItemType();
-			if (join1.getCardinality() == 16384 &&
+			if (join1.getCardinality() == StaticProperty.EXACTLY_ONE &&
 				typeHierarchy.isSubType(itemType, BuiltInAtomicType.BOOLEAN))
 			{
 				compiler.compileToBoolean(join1);
@@ -343,7 +343,7 @@ namespace com.weldelia.ee.bytecode
 					proof = new Label();
 					generator.loadLocal(numberType);
 					generator.instanceOf(AsmType.getType(ClassLiteral<BooleanValue>.Value));
-					generator.ifZCmp(153, proof);
+					generator.ifZCmp(GeneratorAdapter.EQ, proof);
 				}
 				generator.loadLocal(numberType);
 				generator.checkClass(ClassLiteral<BooleanValue>.Value);
@@ -393,7 +393,7 @@ namespace com.weldelia.ee.bytecode
 					generator.checkClass(ClassLiteral<AtomicValue>.Value);
 					generator.invokeInstanceMethod(ClassLiteral<AtomicValue>.Value, "isNaN", new Class[0]);
 					Label proof = new Label();
-					generator.ifZCmp(153, proof);
+					generator.ifZCmp(GeneratorAdapter.EQ, proof);
 					generator.goTo(numberToZero);
 					generator.mark(proof);
 				}
@@ -407,7 +407,7 @@ namespace com.weldelia.ee.bytecode
 					ClassLiteral<NumericValue>.Value,
 					"compareTo",
 					new Class[] { Long.TYPE });
-				generator.ifZCmp(153, labelInfo.label());
+				generator.ifZCmp(GeneratorAdapter.EQ, labelInfo.label());
 				generator.push(false);
 				generator.storeLocal(prim);
 				generator.goTo(numberToZero);
@@ -441,7 +441,7 @@ namespace com.weldelia.ee.bytecode
 					proof = new Label();
 					generator.loadLocal(numberType);
 					generator.instanceOf(AsmType.getType(ClassLiteral<StringValue>.Value));
-					generator.ifZCmp(153, proof);
+					generator.ifZCmp(GeneratorAdapter.EQ, proof);
 				}
 				generator.loadLocal(numberType);
 				generator.checkClass(ClassLiteral<StringValue>.Value);
@@ -479,7 +479,7 @@ namespace com.weldelia.ee.bytecode
 				ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compilePredicate(): test node existence");
 				generator.loadLocal(numberType);
 				generator.instanceOf(AsmType.getType(ClassLiteral<NodeInfo>.Value));
-				generator.ifZCmp(153, proceed.label());
+				generator.ifZCmp(GeneratorAdapter.EQ, proceed.label());
 				generator.push(true);
 				generator.storeLocal(prim);
 				generator.goTo(resume);
@@ -549,7 +549,7 @@ namespace com.weldelia.ee.bytecode
 								currentGenerator.checkClass(ClassLiteral<MemoClosure>.Value);
 								currentGenerator.loadLocal(positionVar);
 								currentGenerator.push(1);
-								currentGenerator.math(100, AsmType.INT_TYPE);
+								currentGenerator.math(GeneratorAdapter.SUB, AsmType.INT_TYPE);
 								currentGenerator.invokeInstanceMethod(
 									ClassLiteral<MemoClosure>.Value,
 									"itemAt",
@@ -569,7 +569,7 @@ namespace com.weldelia.ee.bytecode
 									new Class[0]);
 								currentGenerator.loadLocal(positionVar);
 								currentGenerator.push(1);
-								currentGenerator.math(100, AsmType.INT_TYPE);
+								currentGenerator.math(GeneratorAdapter.SUB, AsmType.INT_TYPE);
 								currentGenerator.invokeInstanceMethod(
 									ClassLiteral<GroundedValue>.Value,
 									"itemAt",
@@ -598,7 +598,7 @@ namespace com.weldelia.ee.bytecode
 									new Class[0]);
 								currentGenerator.loadLocal(positionVar);
 								currentGenerator.push(1);
-								currentGenerator.math(100, AsmType.INT_TYPE);
+								currentGenerator.math(GeneratorAdapter.SUB, AsmType.INT_TYPE);
 								currentGenerator.invokeInstanceMethod(
 									ClassLiteral<GroundedValue>.Value,
 									"itemAt",
@@ -750,7 +750,7 @@ namespace com.weldelia.ee.bytecode
 						new Class[0]);
 					currentGenerator.storeLocal(positionVar);
 					currentGenerator.loadLocal(positionVar);
-					currentGenerator.ifZCmp(158, labelInfo3.label());
+					currentGenerator.ifZCmp(GeneratorAdapter.LE, labelInfo3.label());
 					if (selectExpression is VariableReference)
 					{
 						VariableReferenceCompiler.genEvaluateVariable(compiler,
@@ -762,7 +762,7 @@ namespace com.weldelia.ee.bytecode
 						currentGenerator.checkClass(ClassLiteral<MemoClosure>.Value);
 						currentGenerator.loadLocal(positionVar);
 						currentGenerator.push(1);
-						currentGenerator.math(100, AsmType.INT_TYPE);
+						currentGenerator.math(GeneratorAdapter.SUB, AsmType.INT_TYPE);
 						currentGenerator.invokeStaticMethod(
 							ClassLiteral<SequenceTool>.Value,
 							"itemAt",
@@ -785,7 +785,7 @@ namespace com.weldelia.ee.bytecode
 							new Class[0]);
 						currentGenerator.loadLocal(positionVar);
 						currentGenerator.push(1);
-						currentGenerator.math(100, AsmType.INT_TYPE);
+						currentGenerator.math(GeneratorAdapter.SUB, AsmType.INT_TYPE);
 						currentGenerator.invokeInstanceMethod(
 							ClassLiteral<GroundedValue>.Value,
 							"itemAt",
@@ -811,7 +811,7 @@ namespace com.weldelia.ee.bytecode
 							((Literal)selectExpression).getValue());
 						currentGenerator.loadLocal(positionVar);
 						currentGenerator.push(1);
-						currentGenerator.math(100, AsmType.INT_TYPE);
+						currentGenerator.math(GeneratorAdapter.SUB, AsmType.INT_TYPE);
 						currentGenerator.invokeInstanceMethod(
 							ClassLiteral<GroundedValue>.Value,
 							"itemAt",
@@ -856,7 +856,7 @@ namespace com.weldelia.ee.bytecode
 						currentGenerator.checkClass(ClassLiteral<GroundedValue>.Value);
 						currentGenerator.loadLocal(positionVar);
 						currentGenerator.push(1);
-						currentGenerator.math(100, AsmType.INT_TYPE);
+						currentGenerator.math(GeneratorAdapter.SUB, AsmType.INT_TYPE);
 						currentGenerator.invokeInstanceMethod(
 							ClassLiteral<GroundedValue>.Value,
 							"itemAt",

@@ -168,7 +168,7 @@ namespace com.weldelia.ee.bytecode
 					generator.invokeInstanceMethod(typeof(net.sf.saxon.expr.XPathContext), "getConfiguration");
 					int config = method.allocateLocal(typeof(net.sf.saxon.Configuration));
 					generator.storeLocal(config);
-					CompiledExpression baseExpression = compiler.compileToByteCode(exp, "", 2);
+					CompiledExpression baseExpression = compiler.compileToByteCode(exp, "", Expression.ITERATE_METHOD);
 					if (baseExpression == null)
 					{
 						throw new CannotCompileException(exp);
@@ -219,7 +219,7 @@ namespace com.weldelia.ee.bytecode
 				{
 					// The expression is compiled into a separate expression object and paired with
 					// the current context; nothing is evaluated here.
-					CompiledExpression baseExpression = compiler.compileToByteCode(exp, "", 2);
+					CompiledExpression baseExpression = compiler.compileToByteCode(exp, "", Expression.ITERATE_METHOD);
 					if (baseExpression == null)
 					{
 						throw new CannotCompileException(exp);
@@ -465,7 +465,7 @@ namespace com.weldelia.ee.bytecode
 				// saveContext. Each dupX1 leaves the compiled expression and then the new context
 				// beneath, so they become its two arguments.
 				generator.dup();
-				CompiledExpression baseExpression = compiler.compileToByteCode(exp, "", 2);
+				CompiledExpression baseExpression = compiler.compileToByteCode(exp, "", Expression.ITERATE_METHOD);
 				if (baseExpression == null)
 				{
 					throw new CannotCompileException(exp);

@@ -167,7 +167,7 @@ namespace com.weldelia.ee.bytecode
                 var numericZero = currentMethod.newLabel("numericZero");
                 // compareTo(0L) yields zero only for a numeric zero, so zero branches to false and
                 // any other value, such as 2 or -0.5, gives true.
-                generator.ifZCmp(153, numericZero.label()); // 153 = ifeq
+                generator.ifZCmp(org.objectweb.asm.commons.GeneratorAdapter.EQ, numericZero.label());
                 generator.push(true);
                 if (Cardinality.allowsMany(expression.getCardinality()))
                 {

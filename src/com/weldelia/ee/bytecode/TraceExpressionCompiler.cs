@@ -28,10 +28,10 @@ namespace com.weldelia.ee.bytecode {
 			loadLocal(ga, controllerVar);
 			invokeInstanceMethod(ga, typeof(global::net.sf.saxon.Controller), "isTracing", new global::java.lang.Class[] {
                     });
-			// 153 is the JVM IFEQ opcode: when isTracing returns false, the code jumps past the
+			// EQ compares with zero: when isTracing returns false, the code jumps past the
 			// listener call. Nothing is pushed before the test, so both paths reach the label with
 			// the same stack.
-			ifZCmp(ga, 153, notTracing.label());
+			ifZCmp(ga, global::org.objectweb.asm.commons.GeneratorAdapter.EQ, notTracing.label());
 			loadLocal(ga, controllerVar);
 			invokeInstanceMethod(ga, typeof(global::net.sf.saxon.Controller), "getTraceListener", new global::java.lang.Class[] {
                     });
@@ -81,7 +81,7 @@ namespace com.weldelia.ee.bytecode {
 			loadLocal(ga, controllerVar);
 			invokeInstanceMethod(ga, typeof(global::net.sf.saxon.Controller), "isTracing", new global::java.lang.Class[] {
                     });
-			ifZCmp(ga, 153, notTracing.label());
+			ifZCmp(ga, global::org.objectweb.asm.commons.GeneratorAdapter.EQ, notTracing.label());
 			loadLocal(ga, controllerVar);
 			invokeInstanceMethod(ga, typeof(global::net.sf.saxon.Controller), "getTraceListener", new global::java.lang.Class[] {
                     });

@@ -348,7 +348,7 @@ namespace com.weldelia.ee.bytecode.util
 				string className = "gen_" + name + "_" + getUniqueNumber();
 				ClassWriter classWriter = new ClassWriter(getFlags());
 				ClassVisitor classVisitor = makeAnnotatedTraceClassVisitor(classWriter, className);
-				classVisitor.visit(49, Opcodes.ACC_PUBLIC, className, null, "java/lang/Object", new string[0]);
+				classVisitor.visit(Opcodes.V1_5, Opcodes.ACC_PUBLIC, className, null, "java/lang/Object", new string[0]);
 				pushNewClassInfo(className, ClassLiteral<object>.Value, classWriter);
 				AsmMethod constructor = AsmMethod.getMethod("void <init> ()");
 				Generator generator = new Generator(Opcodes.ACC_PUBLIC, constructor, false, classVisitor);
