@@ -270,8 +270,7 @@ namespace com.weldelia.ee.bytecode
 					string str = "Cannot preserve type annotation when copying an attribute with namespace-sensitive content";
 					// The error code depends on the host language: XTTE0950 for XSLT packages and
 					// XQTY0086 otherwise.
-					object obj28 = ((net.sf.saxon.expr.instruct.Instruction)expression).getPackageData().isXSLT() ? "XTTE0950" : "XQTY0086";
-					string str1 = (string)obj28;
+					string str1 = ((net.sf.saxon.expr.instruct.Instruction)expression).getPackageData().isXSLT() ? "XTTE0950" : "XQTY0086";
 					compiler.generateDynamicError(str, str1, ((net.sf.saxon.expr.Expression)expression).getLocation(), true);
 					methodInfo.placeLabel(labelInfo1);
 					// Both paths arrive here with the schema type still uncast, so the cast is
@@ -461,7 +460,7 @@ namespace com.weldelia.ee.bytecode
 			CopyCompiler.loadLocal(obj30, num2);
 			// The new element is annotated AnyType when getValidationAction() returns PRESERVE, and
 			// Untyped otherwise.
-			java.lang.Enum @enum = expression.getValidationAction() != net.sf.saxon.lib.Validation.PRESERVE ? (java.lang.Enum)net.sf.saxon.type.Untyped.getInstance() : net.sf.saxon.type.AnyType.getInstance();
+			java.lang.Enum @enum = expression.getValidationAction() != net.sf.saxon.lib.Validation.PRESERVE ? net.sf.saxon.type.Untyped.getInstance() : net.sf.saxon.type.AnyType.getInstance();
 			ExpressionCompiler.allocateStatic(compiler, @enum);
 			ExpressionCompiler.allocateStatic(compiler, location);
 			object obj32 = gen;
@@ -893,9 +892,9 @@ namespace com.weldelia.ee.bytecode
 												// rethrown. This happens after tableSwitch returns,
 												// so the placeLabel and releaseLocal calls below are
 												// then skipped.
-												if (!((java.util.List)arrayLists).isEmpty())
+												if (!arrayLists.isEmpty())
 												{
-													throw (com.weldelia.ee.bytecode.util.CannotCompileException)((java.util.List)arrayLists).get(0);
+													throw (com.weldelia.ee.bytecode.util.CannotCompileException)arrayLists.get(0);
 												}
 											}
 										}

@@ -98,7 +98,7 @@ namespace com.weldelia.ee.bytecode
 			ElementCreator elementCreator = (ElementCreator) expression;
 			// Only validation action PRESERVE annotates the element as AnyType, and every other action
 			// gives Untyped.
-			net.sf.saxon.type.SchemaType schemaType = ((elementCreator.getValidationAction() != Validation.PRESERVE) ? ((SchemaType) Untyped.getInstance()) : ((SchemaType) AnyType.getInstance()));
+			net.sf.saxon.type.SchemaType schemaType = ((elementCreator.getValidationAction() != Validation.PRESERVE) ? Untyped.getInstance() : AnyType.getInstance());
 			// A value of -1 means no name local was allocated, and startElement then pushes the
 			// name afresh.
 			int local = -1;

@@ -26,7 +26,7 @@ namespace com.weldelia.ee.bytecode
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void compileToIterator(CompilerService compiler, Expression expression)
 		{
-			Generator generator = (Generator)compiler.getCurrentGenerator();
+			Generator generator = compiler.getCurrentGenerator();
 			ExpressionCompiler.visitAnnotation(compiler, "FLWORExpressionCompiler-Iter");
 			FLWORExpression flworExpression = (FLWORExpression)expression;
 			List list = flworExpression.getClauseList();
@@ -72,7 +72,7 @@ namespace com.weldelia.ee.bytecode
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void compileToPush(CompilerService compiler, Expression expression)
 		{
-			Generator generator = (Generator)compiler.getCurrentGenerator();
+			Generator generator = compiler.getCurrentGenerator();
 			compiler.getCurrentMethod();
 			ExpressionCompiler.visitAnnotation(compiler, "FLWORExpressionCompiler-Push");
 			FLWORExpression flworExpression = (FLWORExpression)expression;

@@ -149,7 +149,7 @@ namespace com.weldelia.ee.bytecode
 			ClassWriter classWriter = new ClassWriter(compiler.getFlags());
 			string text = "gen_CompiledFilterIterator_" +
 						  CompilerService.getUniqueNumber();
-			ClassVisitor classVisitor = (ClassVisitor)compiler.makeAnnotatedTraceClassVisitor(classWriter, text);
+			ClassVisitor classVisitor = compiler.makeAnnotatedTraceClassVisitor(classWriter, text);
 			classVisitor.visitSource(join1.getLocation().getSystemId(), null);
 			classVisitor.visit(
 				Opcodes.V1_5,
@@ -238,7 +238,7 @@ namespace com.weldelia.ee.bytecode
 			CompilerService compiler,
 			Expression join1)
 		{
-			Generator currentGenerator = (Generator)compiler.getCurrentGenerator();
+			Generator currentGenerator = compiler.getCurrentGenerator();
 			GeneratedMethodInfo currentMethod = compiler.getCurrentMethod();
 			TypeHierarchy typeHierarchy = compiler
 				.getConfiguration()
@@ -278,7 +278,7 @@ namespace com.weldelia.ee.bytecode
 			CompilerService compiler,
 			Expression join1)
 		{
-			Generator currentGenerator = (Generator)compiler.getCurrentGenerator();
+			Generator currentGenerator = compiler.getCurrentGenerator();
 			GeneratedMethodInfo currentMethod = compiler.getCurrentMethod();
 			TypeHierarchy typeHierarchy = compiler
 				.getConfiguration()
@@ -496,7 +496,7 @@ namespace com.weldelia.ee.bytecode
 			FilterExpression filterExpression = (FilterExpression)expression;
 			Expression selectExpression = filterExpression.getSelectExpression();
 			Expression actionExpression = filterExpression.getActionExpression();
-			Generator currentGenerator = (Generator)compiler.getCurrentGenerator();
+			Generator currentGenerator = compiler.getCurrentGenerator();
 			TypeHierarchy typeHierarchy = compiler.getConfiguration().getTypeHierarchy();
 			ExpressionCompiler.visitLineNumber(compiler, currentGenerator, expression);
 			GeneratedMethodInfo currentMethod = compiler.getCurrentMethod();
