@@ -22,7 +22,7 @@ namespace com.weldelia.ee.bytecode
 	public class FilterExpressionCompiler
 		: ToIteratorCompiler
 	{
-		private void compileNodeCheck2(CompilerService compiler, Generator generator, TypeHierarchy typeHierarchy, ItemType requiredType, LabelInfo resume, int localStore, int numberType)
+		private void compileNodeCheck2(CompilerService compiler, Generator generator, TypeHierarchy typeHierarchy, ItemType requiredType, LabelInfo resume, int resultVar, int itemVar)
 		{
 			Affinity affinity = typeHierarchy.relationship(requiredType, AnyNodeTest.getInstance());
 			GeneratedMethodInfo currentMethod = compiler.getCurrentMethod();
@@ -31,16 +31,16 @@ namespace com.weldelia.ee.bytecode
 			{
 				ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compilePredicate(): node exists");
 				generator.push(true);
-				generator.storeLocal(localStore);
+				generator.storeLocal(resultVar);
 				generator.goTo(resume);
 			}
 			else if (affinity != Affinity.DISJOINT)
 			{
 				ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compilePredicate(): test node existence");
-				generator.loadLocal(numberType);
+				generator.loadLocal(itemVar);
 				generator.ifNotInstance(ClassLiteral<NodeInfo>.Value, labelInfo);
 				generator.push(true);
-				generator.storeLocal(localStore);
+				generator.storeLocal(resultVar);
 				generator.goTo(resume);
 				currentMethod.placeLabel(labelInfo);
 			}
@@ -53,9 +53,9 @@ namespace com.weldelia.ee.bytecode
 			ItemType requiredType,
 			LabelInfo resume,
 			bool incrementVar,
-			int localStore,
-			int numType,
-			int localStoreObject)
+			int iteratorVar,
+			int resultVar,
+			int itemVar)
 		{
 			GeneratedMethodInfo currentMethod = compiler.getCurrentMethod();
 			Affinity affinity = typeHierarchy.relationship(requiredType, BuiltInAtomicType.BOOLEAN);
@@ -65,24 +65,24 @@ namespace com.weldelia.ee.bytecode
 				ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compilePredicate(): test boolean value2");
 				if (affinity == Affinity.SAME_TYPE || affinity == Affinity.SUBSUMED_BY)
 				{
-					generator.loadLocal(localStoreObject);
+					generator.loadLocal(itemVar);
 					generator.checkClass(ClassLiteral<BooleanValue>.Value);
 					generator.invokeInstanceMethod(ClassLiteral<BooleanValue>.Value, "getBooleanValue", new Class[0]);
-					generator.storeLocal(numType);
+					generator.storeLocal(resultVar);
 				}
 				else
 				{
 					labelInfo = currentMethod.newLabel("notBoolean_compileBooleanCheck2");
-					generator.loadLocal(localStoreObject);
+					generator.loadLocal(itemVar);
 					generator.ifNotInstance(ClassLiteral<BooleanValue>.Value, labelInfo);
-					generator.loadLocal(localStoreObject);
+					generator.loadLocal(itemVar);
 					generator.checkClass(ClassLiteral<BooleanValue>.Value);
 					generator.invokeInstanceMethod(ClassLiteral<BooleanValue>.Value, "getBooleanValue", new Class[0]);
-					generator.storeLocal(numType);
+					generator.storeLocal(resultVar);
 				}
 				if (incrementVar)
 				{
-					generator.loadLocal(localStore);
+					generator.loadLocal(iteratorVar);
 					generator.checkClass(ClassLiteral<SequenceIterator>.Value);
 					generator.invokeInstanceMethod(ClassLiteral<SequenceIterator>.Value, "next", new Class[0]);
 					generator.ifNull(resume.label());
@@ -104,9 +104,9 @@ namespace com.weldelia.ee.bytecode
 			ItemType requiredType,
 			LabelInfo resume,
 			bool incrementVar,
-			int localStore,
-			int numType,
-			int localStoreObject)
+			int iteratorVar,
+			int resultVar,
+			int itemVar)
 		{
 			GeneratedMethodInfo currentMethod = compiler.getCurrentMethod();
 			Affinity affinity = typeHierarchy.relationship(requiredType, BuiltInAtomicType.STRING);
@@ -117,18 +117,18 @@ namespace com.weldelia.ee.bytecode
 				if (affinity != Affinity.SAME_TYPE && affinity != Affinity.SUBSUMED_BY)
 				{
 					labelInfo = currentMethod.newLabel("notString_compileStringCheck2");
-					generator.loadLocal(localStoreObject);
+					generator.loadLocal(itemVar);
 					generator.instanceOf(AsmType.getType(ClassLiteral<StringValue>.Value));
 					generator.ifZCmp(GeneratorAdapter.EQ, labelInfo.label());
 				}
-				generator.loadLocal(localStoreObject);
+				generator.loadLocal(itemVar);
 				generator.checkClass(ClassLiteral<StringValue>.Value);
 				generator.invokeInstanceMethod(ClassLiteral<StringValue>.Value, "isZeroLength", new Class[0]);
 				generator.not();
-				generator.storeLocal(numType);
+				generator.storeLocal(resultVar);
 				if (incrementVar)
 				{
-					generator.loadLocal(localStore);
+					generator.loadLocal(iteratorVar);
 					generator.invokeInstanceMethod(ClassLiteral<SequenceIterator>.Value, "next", new Class[0]);
 					generator.ifNull(resume.label());
 					generator.push("sequence of two or more items starting with a string value");
@@ -143,14 +143,14 @@ namespace com.weldelia.ee.bytecode
 		}
 
 		/// <exception cref="CannotCompileException" />
-		private Class makeFilterIteratorClass(CompilerService compiler, Expression join1)
+		private Class makeFilterIteratorClass(CompilerService compiler, Expression predicate)
 		{
 			compiler.checkMaxClassesLimit();
 			ClassWriter classWriter = new ClassWriter(compiler.getFlags());
 			string text = "gen_CompiledFilterIterator_" +
 						  CompilerService.getUniqueNumber();
 			ClassVisitor classVisitor = compiler.makeAnnotatedTraceClassVisitor(classWriter, text);
-			classVisitor.visitSource(join1.getLocation().getSystemId(), null);
+			classVisitor.visitSource(predicate.getLocation().getSystemId(), null);
 			classVisitor.visit(
 				Opcodes.V1_5,
 				Opcodes.ACC_PUBLIC,
@@ -181,7 +181,7 @@ namespace com.weldelia.ee.bytecode
 			ExpressionCompiler.visitLineNumber(
 				compiler,
 				generator,
-				join1);
+				predicate);
 			generator.loadThis();
 			generator.getField(
 				AsmType.getType(ClassLiteral<CompiledFilterIterator>.Value),
@@ -191,25 +191,25 @@ namespace com.weldelia.ee.bytecode
 			TypeHierarchy typeHierarchy = compiler
 				.getConfiguration()
 				.getTypeHierarchy();
-			ItemType itemType = join1.getItemType();
-			if (join1.getCardinality() == StaticProperty.EXACTLY_ONE &&
+			ItemType itemType = predicate.getItemType();
+			if (predicate.getCardinality() == StaticProperty.EXACTLY_ONE &&
 				typeHierarchy.isSubType(itemType, BuiltInAtomicType.BOOLEAN))
 			{
-				compiler.compileToBoolean(join1);
+				compiler.compileToBoolean(predicate);
 			}
 			else if (!
 				Cardinality.allowsMany(
-					join1.getCardinality()))
+					predicate.getCardinality()))
 			{
 				compileSingletonPredicate(
 					compiler,
-					join1);
+					predicate);
 			}
 			else
 			{
 				compileGeneralPredicate(
 					compiler,
-					join1);
+					predicate);
 			}
 			generator.showMessage(compiler, "FilterExpression-itr-test1");
 			generator.returnValue();
@@ -219,13 +219,13 @@ namespace com.weldelia.ee.bytecode
 			}
 			catch (Exception)
 			{
-				throw new CannotCompileException(join1);
+				throw new CannotCompileException(predicate);
 			}
 			compiler.popCurrentMethodInfo();
 			classVisitor.visitEnd();
 			ExpressionCompiler.verify(
 				classWriter,
-				"Filter expression at line " + join1.getLocation().getLineNumber(),
+				"Filter expression at line " + predicate.getLocation().getLineNumber(),
 				compiler.isDebugByteCode());
 			return compiler.makeClass(
 				classWriter,
@@ -236,92 +236,92 @@ namespace com.weldelia.ee.bytecode
 		/// <exception cref="CannotCompileException" />
 		private void compileSingletonPredicate(
 			CompilerService compiler,
-			Expression join1)
+			Expression predicate)
 		{
 			Generator currentGenerator = compiler.getCurrentGenerator();
 			GeneratedMethodInfo currentMethod = compiler.getCurrentMethod();
 			TypeHierarchy typeHierarchy = compiler
 				.getConfiguration()
 				.getTypeHierarchy();
-			ItemType itemType = join1.getItemType();
+			ItemType itemType = predicate.getItemType();
 			LabelInfo labelInfo = currentMethod.newLabel("end");
 			LabelInfo labelInfo2 = currentMethod.newLabel("error");
-			ExpressionCompiler.visitAnnotation(compiler, new StringBuilder().append("FilterExpressionCompiler.compileSingletonPredicate(").append(join1).append(")").toString());
-			compiler.compileToItem(join1);
-			int num = currentGenerator.newLocal(AsmType.BOOLEAN_TYPE);
+			ExpressionCompiler.visitAnnotation(compiler, new StringBuilder().append("FilterExpressionCompiler.compileSingletonPredicate(").append(predicate).append(")").toString());
+			compiler.compileToItem(predicate);
+			int resultVar = currentGenerator.newLocal(AsmType.BOOLEAN_TYPE);
 			currentGenerator.push(false);
-			currentGenerator.storeLocal(num);
-			int num2 = currentMethod.allocateLocal(ClassLiteral<Item>.Value);
-			currentGenerator.storeLocal(num2);
-			if (Cardinality.allowsZero(join1.getCardinality()))
+			currentGenerator.storeLocal(resultVar);
+			int itemVar = currentMethod.allocateLocal(ClassLiteral<Item>.Value);
+			currentGenerator.storeLocal(itemVar);
+			if (Cardinality.allowsZero(predicate.getCardinality()))
 			{
 				ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compileSingletonPredicate(): test if empty");
 				Label notEmpty = new Label();
-				currentGenerator.loadLocal(num2);
+				currentGenerator.loadLocal(itemVar);
 				currentGenerator.ifNonNull(notEmpty);
 				currentGenerator.goTo(labelInfo);
 				currentGenerator.mark(notEmpty);
 			}
-			compileBooleanCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, num, num2);
-			compileNumericCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, labelInfo, num, num2);
-			compileStringCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, num, num2);
-			compileNodeCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, labelInfo2, num, num2);
+			compileBooleanCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, resultVar, itemVar);
+			compileNumericCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, labelInfo, resultVar, itemVar);
+			compileStringCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, resultVar, itemVar);
+			compileNodeCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, labelInfo2, resultVar, itemVar);
 			currentMethod.placeLabel(labelInfo2);
-			compiler.generateDynamicError("Effective boolean value is not defined", "FORG0006", join1.getLocation(), false);
+			compiler.generateDynamicError("Effective boolean value is not defined", "FORG0006", predicate.getLocation(), false);
 			ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compileSingletonPredicate(): return");
 			currentMethod.placeLabel(labelInfo);
-			currentGenerator.loadLocal(num);
+			currentGenerator.loadLocal(resultVar);
 		}
 
 		/// <exception cref="CannotCompileException" />
 		private void compileGeneralPredicate(
 			CompilerService compiler,
-			Expression join1)
+			Expression predicate)
 		{
 			Generator currentGenerator = compiler.getCurrentGenerator();
 			GeneratedMethodInfo currentMethod = compiler.getCurrentMethod();
 			TypeHierarchy typeHierarchy = compiler
 				.getConfiguration()
 				.getTypeHierarchy();
-			ItemType itemType = join1.getItemType();
+			ItemType itemType = predicate.getItemType();
 			LabelInfo labelInfo = currentMethod.newLabel("end");
 			LabelInfo labelInfo2 = currentMethod.newLabel("checkNoMoreItems");
 			LabelInfo labelInfo3 = currentMethod.newLabel("error");
-			ExpressionCompiler.visitAnnotation(compiler, new StringBuilder().append("FilterExpressionCompiler.compileGeneralPredicate(").append(join1.toString()).append(")").toString());
-			compiler.compileToIterator(join1);
-			int num = currentMethod.allocateLocal(ClassLiteral<SequenceIterator>.Value);
-			currentGenerator.storeLocal(num);
-			int num2 = currentGenerator.newLocal(AsmType.BOOLEAN_TYPE);
+			ExpressionCompiler.visitAnnotation(compiler, new StringBuilder().append("FilterExpressionCompiler.compileGeneralPredicate(").append(predicate.toString()).append(")").toString());
+			compiler.compileToIterator(predicate);
+			int iteratorVar = currentMethod.allocateLocal(ClassLiteral<SequenceIterator>.Value);
+			currentGenerator.storeLocal(iteratorVar);
+			int resultVar = currentGenerator.newLocal(AsmType.BOOLEAN_TYPE);
 			currentGenerator.push(false);
-			currentGenerator.storeLocal(num2);
-			currentGenerator.loadLocal(num);
+			currentGenerator.storeLocal(resultVar);
+			currentGenerator.loadLocal(iteratorVar);
 			currentGenerator.invokeInstanceMethod(ClassLiteral<SequenceIterator>.Value, "next", new Class[0]);
-			int num3 = currentMethod.allocateLocal(ClassLiteral<Item>.Value);
-			currentGenerator.storeLocal(num3);
-			if (Cardinality.allowsZero(join1.getCardinality()))
+			int itemVar = currentMethod.allocateLocal(ClassLiteral<Item>.Value);
+			currentGenerator.storeLocal(itemVar);
+			if (Cardinality.allowsZero(predicate.getCardinality()))
 			{
 				ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compileGeneralPredicate(): test if empty");
 				LabelInfo labelInfo4 = currentMethod.newLabel("notEmptySequence");
-				currentGenerator.loadLocal(num3);
+				currentGenerator.loadLocal(itemVar);
 				currentGenerator.ifNonNull(labelInfo4.label());
 				currentGenerator.goTo(labelInfo);
 				currentMethod.placeLabel(labelInfo4);
 			}
-			compileBooleanCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo2, num2, num3);
-			compileNumericCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, labelInfo2, num2, num3);
-			compileStringCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo2, num2, num3);
-			compileNodeCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, labelInfo3, num2, num3);
+			compileBooleanCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo2, resultVar, itemVar);
+			compileNumericCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, labelInfo2, resultVar, itemVar);
+			compileStringCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo2, resultVar, itemVar);
+			compileNodeCheck(compiler, currentGenerator, typeHierarchy, itemType, labelInfo, labelInfo3, resultVar, itemVar);
 			currentMethod.placeLabel(labelInfo2);
 			ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compileGeneralPredicate(): check no more items");
-			currentGenerator.loadLocal(num);
+			currentGenerator.loadLocal(iteratorVar);
 			currentGenerator.invokeInstanceMethod(ClassLiteral<SequenceIterator>.Value, "next", new Class[0]);
 			currentGenerator.ifNull(labelInfo.label());
 			currentMethod.placeLabel(labelInfo3);
-			compiler.generateDynamicError("Effective boolean value is not defined", "FORG0006", join1.getLocation(), false);
+			compiler.generateDynamicError("Effective boolean value is not defined", "FORG0006", predicate.getLocation(), false);
 			currentMethod.placeLabel(labelInfo);
-			currentGenerator.loadLocal(num2);
-			currentMethod.releaseLocal(num3);
-			currentMethod.releaseLocal(num);
+			currentGenerator.loadLocal(resultVar);
+			currentMethod.releaseLocal(itemVar);
+			currentMethod.releaseLocal(iteratorVar);
 		}
 
 		private void compileBooleanCheck(
@@ -330,29 +330,29 @@ namespace com.weldelia.ee.bytecode
 			TypeHierarchy typeHierarchy,
 			ItemType requiredType,
 			LabelInfo resume,
-			int prim,
-			int numberType)
+			int resultVar,
+			int itemVar)
 		{
 			Affinity affinity = typeHierarchy.relationship(requiredType, BuiltInAtomicType.BOOLEAN);
 			if (affinity != Affinity.DISJOINT)
 			{
-				Label proof = null;
+				Label notBoolean = null;
 				ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compilePredicate(): test boolean value");
 				if (affinity != Affinity.SAME_TYPE && affinity != Affinity.SUBSUMED_BY)
 				{
-					proof = new Label();
-					generator.loadLocal(numberType);
+					notBoolean = new Label();
+					generator.loadLocal(itemVar);
 					generator.instanceOf(AsmType.getType(ClassLiteral<BooleanValue>.Value));
-					generator.ifZCmp(GeneratorAdapter.EQ, proof);
+					generator.ifZCmp(GeneratorAdapter.EQ, notBoolean);
 				}
-				generator.loadLocal(numberType);
+				generator.loadLocal(itemVar);
 				generator.checkClass(ClassLiteral<BooleanValue>.Value);
 				generator.invokeInstanceMethod(ClassLiteral<BooleanValue>.Value, "getBooleanValue", new Class[0]);
-				generator.storeLocal(prim);
+				generator.storeLocal(resultVar);
 				generator.goTo(resume);
-				if (proof != null)
+				if (notBoolean != null)
 				{
-					generator.mark(proof);
+					generator.mark(notBoolean);
 				}
 			}
 		}
@@ -364,8 +364,8 @@ namespace com.weldelia.ee.bytecode
 			ItemType requiredType,
 			LabelInfo resume,
 			LabelInfo numberToZero,
-			int prim,
-			int numberType)
+			int resultVar,
+			int itemVar)
 		{
 			Affinity affinity = typeHierarchy.relationship(
 				requiredType, NumericType.getInstance());
@@ -381,7 +381,7 @@ namespace com.weldelia.ee.bytecode
 				{
 					labelInfo2 = currentMethod.newLabel(
 						"notNumeric");
-					generator.loadLocal(numberType);
+					generator.loadLocal(itemVar);
 					generator.instanceOf(AsmType.getType(ClassLiteral<NumericValue>.Value));
 					generator.ifFalse(labelInfo2);
 				}
@@ -389,15 +389,15 @@ namespace com.weldelia.ee.bytecode
 					typeHierarchy.relationship(requiredType, BuiltInAtomicType.DOUBLE) != Affinity.DISJOINT)
 				{
 					ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compilePredicate(): test for NaN");
-					generator.loadLocal(numberType);
+					generator.loadLocal(itemVar);
 					generator.checkClass(ClassLiteral<AtomicValue>.Value);
 					generator.invokeInstanceMethod(ClassLiteral<AtomicValue>.Value, "isNaN", new Class[0]);
-					Label proof = new Label();
-					generator.ifZCmp(GeneratorAdapter.EQ, proof);
+					Label notNaN = new Label();
+					generator.ifZCmp(GeneratorAdapter.EQ, notNaN);
 					generator.goTo(numberToZero);
-					generator.mark(proof);
+					generator.mark(notNaN);
 				}
-				generator.loadLocal(numberType);
+				generator.loadLocal(itemVar);
 				generator.checkClass(ClassLiteral<NumericValue>.Value);
 				compiler.generateGetContext();
 				generator.invokeInstanceMethod(ClassLiteral<XPathContext>.Value, "getCurrentIterator", new Class[0]);
@@ -409,11 +409,11 @@ namespace com.weldelia.ee.bytecode
 					new Class[] { Long.TYPE });
 				generator.ifZCmp(GeneratorAdapter.EQ, labelInfo.label());
 				generator.push(false);
-				generator.storeLocal(prim);
+				generator.storeLocal(resultVar);
 				generator.goTo(numberToZero);
 				currentMethod.placeLabel(labelInfo);
 				generator.push(true);
-				generator.storeLocal(prim);
+				generator.storeLocal(resultVar);
 				generator.goTo(numberToZero);
 				if (labelInfo2 != null)
 				{
@@ -428,30 +428,30 @@ namespace com.weldelia.ee.bytecode
 			TypeHierarchy typeHierarchy,
 			ItemType requiredType,
 			LabelInfo resume,
-			int prim,
-			int numberType)
+			int resultVar,
+			int itemVar)
 		{
 			Affinity affinity = typeHierarchy.relationship(requiredType, BuiltInAtomicType.STRING);
 			if (affinity != Affinity.DISJOINT)
 			{
 				ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compilePredicate: test string value");
-				Label proof = null;
+				Label notString = null;
 				if (affinity != Affinity.SAME_TYPE && affinity != Affinity.SUBSUMED_BY)
 				{
-					proof = new Label();
-					generator.loadLocal(numberType);
+					notString = new Label();
+					generator.loadLocal(itemVar);
 					generator.instanceOf(AsmType.getType(ClassLiteral<StringValue>.Value));
-					generator.ifZCmp(GeneratorAdapter.EQ, proof);
+					generator.ifZCmp(GeneratorAdapter.EQ, notString);
 				}
-				generator.loadLocal(numberType);
+				generator.loadLocal(itemVar);
 				generator.checkClass(ClassLiteral<StringValue>.Value);
 				generator.invokeInstanceMethod(ClassLiteral<StringValue>.Value, "isZeroLength", new Class[0]);
 				generator.not();
-				generator.storeLocal(prim);
+				generator.storeLocal(resultVar);
 				generator.goTo(resume);
-				if (proof != null)
+				if (notString != null)
 				{
-					generator.mark(proof);
+					generator.mark(notString);
 				}
 			}
 		}
@@ -463,25 +463,25 @@ namespace com.weldelia.ee.bytecode
 			ItemType requiredType,
 			LabelInfo resume,
 			LabelInfo proceed,
-			int prim,
-			int numberType)
+			int resultVar,
+			int itemVar)
 		{
 			Affinity affinity = typeHierarchy.relationship(requiredType, AnyNodeTest.getInstance());
 			if (affinity == Affinity.SAME_TYPE || affinity == Affinity.SUBSUMED_BY)
 			{
 				ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compilePredicate(): node exists");
 				generator.push(true);
-				generator.storeLocal(prim);
+				generator.storeLocal(resultVar);
 				generator.goTo(resume);
 			}
 			else if (affinity != Affinity.DISJOINT)
 			{
 				ExpressionCompiler.visitAnnotation(compiler, "FilterExpressionCompiler.compilePredicate(): test node existence");
-				generator.loadLocal(numberType);
+				generator.loadLocal(itemVar);
 				generator.instanceOf(AsmType.getType(ClassLiteral<NodeInfo>.Value));
 				generator.ifZCmp(GeneratorAdapter.EQ, proceed.label());
 				generator.push(true);
-				generator.storeLocal(prim);
+				generator.storeLocal(resultVar);
 				generator.goTo(resume);
 			}
 		}
@@ -510,7 +510,7 @@ namespace com.weldelia.ee.bytecode
 			int iteratorVar = currentGenerator.newLocal(ClassLiteral<SequenceIterator>.Value);
 			int positionVar = currentGenerator.newLocal(Integer.TYPE);
 			currentGenerator.newLocal(java.lang.Boolean.TYPE);
-			int num = 0;
+			int iteratorStored = 0;
 			LabelInfo labelInfo4 = null;
 			if (filterExpression.isIndependentFilter())
 			{
@@ -519,20 +519,20 @@ namespace com.weldelia.ee.bytecode
 					GroundedValue value = ((Literal)actionExpression).getValue();
 					if (value.getLength() == 1 && value is NumericValue)
 					{
-						int num2;
+						int position;
 						try
 						{
-							num2 = Integer.parseInt(value.getStringValue());
+							position = Integer.parseInt(value.getStringValue());
 						}
 						catch (NumberFormatException)
 						{
 							currentGenerator.invokeStaticMethod(ClassLiteral<EmptyIterator>.Value, "emptyIterator", new Class[0]);
 							return;
 						}
-						if (num2 > 0 &&
-							num2 < int.MaxValue)
+						if (position > 0 &&
+							position < int.MaxValue)
 						{
-							currentGenerator.push(num2);
+							currentGenerator.push(position);
 							currentGenerator.storeLocal(positionVar);
 							if (selectExpression is Literal)
 							{
@@ -639,8 +639,7 @@ namespace com.weldelia.ee.bytecode
 					{
 						try
 						{
-							int num3 = value.effectiveBooleanValue() ? 1 : 0;
-							if (num3 != 0)
+							if (value.effectiveBooleanValue())
 							{
 								compiler.compileToIterator(selectExpression);
 							}
@@ -676,7 +675,7 @@ namespace com.weldelia.ee.bytecode
 							currentGenerator.invokeStaticMethod(
 								ClassLiteral<EmptyIterator>.Value, "emptyIterator", new Class[0]);
 							currentGenerator.goTo(labelInfo);
-							num = 0;
+							iteratorStored = 0;
 						}
 					}
 					else
@@ -684,7 +683,7 @@ namespace com.weldelia.ee.bytecode
 						compiler.compileToIterator(actionExpression);
 						currentGenerator.dup();
 						currentGenerator.storeLocal(iteratorVar);
-						num = 1;
+						iteratorStored = 1;
 						currentGenerator.invokeInstanceMethod(
 							ClassLiteral<SequenceIterator>.Value,
 							"next",
@@ -913,7 +912,7 @@ namespace com.weldelia.ee.bytecode
 					itemType2,
 					resume,
 					Cardinality.allowsMany(
-						actionExpression.getCardinality()) && num != 0,
+						actionExpression.getCardinality()) && iteratorStored != 0,
 					iteratorVar,
 					booleanVar,
 					itemVar);
@@ -924,7 +923,7 @@ namespace com.weldelia.ee.bytecode
 					itemType2,
 					resume,
 					Cardinality.allowsMany(
-						actionExpression.getCardinality()) && num != 0,
+						actionExpression.getCardinality()) && iteratorStored != 0,
 					iteratorVar,
 					booleanVar,
 					itemVar);
