@@ -101,13 +101,13 @@ namespace com.weldelia.ee.bytecode
 			net.sf.saxon.type.SchemaType schemaType = ((elementCreator.getValidationAction() != Validation.PRESERVE) ? Untyped.getInstance() : AnyType.getInstance());
 			// A value of -1 means no name local was allocated, and startElement then pushes the
 			// name afresh.
-			int local = -1;
+			int nameVar = -1;
 			int outputter = currentMethod.allocateLocal(ikvm.@internal.ClassLiteral<Outputter>.Value);
 			compiler.generateGetOutputter();
 			currentGenerator.storeLocal(outputter);
-			int index = currentMethod.allocateLocal(ikvm.@internal.ClassLiteral<Receiver>.Value);
+			int receiverVar = currentMethod.allocateLocal(ikvm.@internal.ClassLiteral<Receiver>.Value);
 			compiler.generateGetOutputter();
-			currentGenerator.storeLocal(index);
+			currentGenerator.storeLocal(receiverVar);
 			// When types are not preserved, the element is routed through the configuration's
 			// element validator. The validator uses a copy of the validation options whose
 			// top-level element is this element's name.
@@ -124,17 +124,17 @@ namespace com.weldelia.ee.bytecode
 				pushNodeName(compiler, elementCreator);
 				// The name is kept in a local so startElement reuses this same NodeName rather
 				// than running pushNodeName a second time.
-				local = currentMethod.allocateLocal(ikvm.@internal.ClassLiteral<NodeName>.Value);
+				nameVar = currentMethod.allocateLocal(ikvm.@internal.ClassLiteral<NodeName>.Value);
 				currentGenerator.dup();
-				currentGenerator.storeLocal(local);
+				currentGenerator.storeLocal(nameVar);
 				currentGenerator.invokeInstanceMethod(ikvm.@internal.ClassLiteral<NodeName>.Value, "getStructuredQName", new java.lang.Class[0]);
 				currentGenerator.invokeInstanceMethod(ikvm.@internal.ClassLiteral<ParseOptions>.Value, "setTopLevelElement", new java.lang.Class[] { ikvm.@internal.ClassLiteral<StructuredQName>.Value });
 				ExpressionCompiler.allocateStatic(compiler, expression.getLocation());
 				currentGenerator.invokeInstanceMethod(ikvm.@internal.ClassLiteral<net.sf.saxon.Configuration>.Value, "getElementValidator", new java.lang.Class[] { ikvm.@internal.ClassLiteral<Receiver>.Value, ikvm.@internal.ClassLiteral<ParseOptions>.Value, ikvm.@internal.ClassLiteral<net.sf.saxon.s9api.Location>.Value });
-				int local2 = currentMethod.allocateLocal(ikvm.@internal.ClassLiteral<Receiver>.Value);
-				currentGenerator.storeLocal(local2);
-				currentGenerator.loadLocal(local2);
-				currentGenerator.loadLocal(index);
+				int validatorVar = currentMethod.allocateLocal(ikvm.@internal.ClassLiteral<Receiver>.Value);
+				currentGenerator.storeLocal(validatorVar);
+				currentGenerator.loadLocal(validatorVar);
+				currentGenerator.loadLocal(receiverVar);
 				LabelInfo labelInfo = currentMethod.newLabel("sameReceiver");
 				// A receiver identical to the current one means no validator was inserted, so the
 				// existing outputter is kept. Otherwise a ComplexContentOutputter wrapping the
@@ -142,53 +142,52 @@ namespace com.weldelia.ee.bytecode
 				currentGenerator.ifSameObject(labelInfo);
 				currentGenerator.newInstance(ikvm.@internal.ClassLiteral<ComplexContentOutputter>.Value);
 				currentGenerator.dup();
-				currentGenerator.loadLocal(local2);
+				currentGenerator.loadLocal(validatorVar);
 				currentGenerator.invokeConstructor(ikvm.@internal.ClassLiteral<ComplexContentOutputter>.Value, new java.lang.Class[] { ikvm.@internal.ClassLiteral<Receiver>.Value });
 				currentGenerator.storeLocal(outputter);
 				currentMethod.placeLabel(labelInfo);
-				// From here on, index holds the receiver at the head of the pipeline, whether that
+				// From here on, receiverVar holds the receiver at the head of the pipeline, whether that
 				// is the validator or the original outputter.
-				currentGenerator.loadLocal(local2);
-				currentGenerator.storeLocal(index);
-				currentMethod.releaseLocal(local2);
+				currentGenerator.loadLocal(validatorVar);
+				currentGenerator.storeLocal(receiverVar);
+				currentMethod.releaseLocal(validatorVar);
 			}
 			LabelInfo labelInfo2 = currentMethod.newLabel("nonNullSystemId");
 			// A system ID is set only when a static base URI exists and the receiver has none yet,
 			// so an existing system ID is never overwritten.
 			if (elementCreator.getStaticBaseURIString() != null)
 			{
-				currentGenerator.loadLocal(index);
+				currentGenerator.loadLocal(receiverVar);
 				currentGenerator.invokeInstanceMethod(ikvm.@internal.ClassLiteral<Receiver>.Value, "getSystemId", new java.lang.Class[0]);
 				currentGenerator.ifNonNull(labelInfo2.label());
 				ExpressionCompiler.visitAnnotation(compiler, $"ElementCreator-setting system ID to {elementCreator.getStaticBaseURIString()}");
-				currentGenerator.loadLocal(index);
+				currentGenerator.loadLocal(receiverVar);
 				currentGenerator.push(elementCreator.getStaticBaseURIString());
 				currentGenerator.invokeInstanceMethod(ikvm.@internal.ClassLiteral<Receiver>.Value, "setSystemId", new java.lang.Class[] { ikvm.@internal.ClassLiteral<java.lang.String>.Value });
 				currentMethod.placeLabel(labelInfo2);
 			}
 			Expression contentExpression = elementCreator.getContentExpression();
-			net.sf.saxon.s9api.Location expression2 = expression.getLocation();
+			net.sf.saxon.s9api.Location location = expression.getLocation();
 			// 128 is set when namespaces are not bequeathed to children, and bit 16 is set when
 			// they are not inherited from the parent. For example, an element that does neither
 			// gives 128 + 65536 = 65664.
-			int num = (elementCreator.isBequeathNamespacesToChildren() ? 0 : 1);
-			int num2 = ((num != 0) ? 128 : 0);
+			int properties = elementCreator.isBequeathNamespacesToChildren() ? 0 : 128;
 			if (!elementCreator.isInheritNamespacesFromParent())
 			{
-				num2 |= 1 << 16;
+				properties |= 1 << 16;
 			}
 			currentGenerator.loadLocal(outputter);
-			if (local == -1)
+			if (nameVar == -1)
 			{
 				pushNodeName(compiler, expression);
 			}
 			else
 			{
-				currentGenerator.loadLocal(local);
+				currentGenerator.loadLocal(nameVar);
 			}
 			ExpressionCompiler.allocateStatic(compiler, schemaType);
-			ExpressionCompiler.allocateStatic(compiler, expression2);
-			currentGenerator.push(num2);
+			ExpressionCompiler.allocateStatic(compiler, location);
+			currentGenerator.push(properties);
 			currentGenerator.invokeInstanceMethod(ikvm.@internal.ClassLiteral<Outputter>.Value, "startElement", new java.lang.Class[] { ikvm.@internal.ClassLiteral<NodeName>.Value, ikvm.@internal.ClassLiteral<net.sf.saxon.type.SchemaType>.Value, ikvm.@internal.ClassLiteral<net.sf.saxon.s9api.Location>.Value, java.lang.Integer.TYPE });
 			// Content is compiled with this outputter as the current one, so child events pass
 			// through any validator wrapper. The outputter is popped before endElement so the
@@ -204,7 +203,7 @@ namespace com.weldelia.ee.bytecode
 			currentMethod.popOutputterInfo();
 			currentGenerator.loadLocal(outputter);
 			currentGenerator.invokeInstanceMethod(ikvm.@internal.ClassLiteral<Outputter>.Value, "endElement", new java.lang.Class[0]);
-			currentMethod.releaseLocal(local);
+			currentMethod.releaseLocal(nameVar);
 		}
 
 		public abstract void identifyExpression(CompilerService cs, net.sf.saxon.expr.Expression e, string str);

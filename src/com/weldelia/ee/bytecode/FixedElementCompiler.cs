@@ -37,7 +37,7 @@ namespace com.weldelia.ee.bytecode
 		{
 			net.sf.saxon.om.NamespaceMap namespaceMap = ((net.sf.saxon.expr.instruct.FixedElement)expression).getActiveNamespaces();
 			// One generator is fetched once and reused for every binding below.
-			object obj = compiler.getCurrentGenerator();
+			object generator = compiler.getCurrentGenerator();
 			// A null map emits no namespace calls at all.
 			if (namespaceMap != null)
 			{
@@ -49,10 +49,10 @@ namespace com.weldelia.ee.bytecode
 					// URI and the int argument, in the parameter order of
 					// Outputter.namespace(String, String, int).
 					compiler.generateGetOutputter();
-					FixedElementCompiler.generatorPush(obj, namespaceBinding.getPrefix());
-					FixedElementCompiler.generatorPush(obj, namespaceBinding.getURI());
-					FixedElementCompiler.generatorPush(obj, 0);
-					FixedElementCompiler.generatorInvokeInstanceMethod(obj, ikvm.@internal.ClassLiteral<net.sf.saxon.@event.Outputter>.Value, "namespace", new java.lang.Class[]
+					FixedElementCompiler.generatorPush(generator, namespaceBinding.getPrefix());
+					FixedElementCompiler.generatorPush(generator, namespaceBinding.getURI());
+					FixedElementCompiler.generatorPush(generator, 0);
+					FixedElementCompiler.generatorInvokeInstanceMethod(generator, ikvm.@internal.ClassLiteral<net.sf.saxon.@event.Outputter>.Value, "namespace", new java.lang.Class[]
 					{
 						ikvm.@internal.ClassLiteral<java.lang.String>.Value,
 						ikvm.@internal.ClassLiteral<java.lang.String>.Value,

@@ -82,14 +82,14 @@ namespace com.weldelia.ee.bytecode
             // get the iterator stored in a local
             visitAnnotation(compiler, "ToIteratorCompiler.compileToBoolean(" + expression + ")");
             compileToIterator(compiler, expression);
-            int firstItemLoc = currentMethod.allocateLocal(typeof(net.sf.saxon.om.SequenceIterator));
+            int iteratorLoc = currentMethod.allocateLocal(typeof(net.sf.saxon.om.SequenceIterator));
             // The duplicate stays on the stack for the first next() call, while the stored copy
             // lets the check-no-more-items block read a second item later.
             generator.dup();
-            generator.storeLocal(firstItemLoc);
+            generator.storeLocal(iteratorLoc);
             generator.invokeInstanceMethod(typeof(net.sf.saxon.om.SequenceIterator), "next", new java.lang.Class[0]);
-            int firstItemItemLoc = currentMethod.allocateLocal(typeof(net.sf.saxon.om.SequenceIterator));
-            generator.storeLocal(firstItemItemLoc);
+            int firstItemLoc = currentMethod.allocateLocal(typeof(net.sf.saxon.om.SequenceIterator));
+            generator.storeLocal(firstItemLoc);
             // If the static cardinality excludes empty, the null test is omitted and the later
             // tests assume the first item is non-null.
             if (Cardinality.allowsZero(expression.getCardinality()))
@@ -97,7 +97,7 @@ namespace com.weldelia.ee.bytecode
                 visitAnnotation(compiler, "ToIteratorCompiler.compileToBoolean(): test if empty");
                 // test if empty
                 var notEmptySequence = currentMethod.newLabel("notEmptySequence");
-                generator.loadLocal(firstItemItemLoc);
+                generator.loadLocal(firstItemLoc);
                 generator.ifNonNull(notEmptySequence.label());
                 generator.push(false);
                 generator.goTo(endToIterB);
@@ -108,10 +108,10 @@ namespace com.weldelia.ee.bytecode
             {
                 visitAnnotation(compiler, "ToIteratorCompiler.compileToBoolean(): test boolean value");
                 // test if it's a boolean
-                generator.loadLocal(firstItemItemLoc);
+                generator.loadLocal(firstItemLoc);
                 var notBoolean = currentMethod.newLabel("notBoolean");
                 generator.ifNotInstance(typeof(net.sf.saxon.value.BooleanValue), notBoolean);
-                generator.loadLocal(firstItemItemLoc);
+                generator.loadLocal(firstItemLoc);
                 generator.checkClass(typeof(net.sf.saxon.value.BooleanValue));
                 generator.invokeInstanceMethod(typeof(net.sf.saxon.value.BooleanValue), "getBooleanValue", new java.lang.Class[0]);
                 // For a boolean first item, a sequence of several items has no effective boolean
@@ -132,7 +132,7 @@ namespace com.weldelia.ee.bytecode
             {
                 visitAnnotation(compiler, "ToIteratorCompiler.compileToBoolean(): test numeric value");
                 // test if it's numeric
-                generator.loadLocal(firstItemItemLoc);
+                generator.loadLocal(firstItemLoc);
                 var notNumeric = currentMethod.newLabel("notNumeric");
                 generator.ifNotInstance(typeof(net.sf.saxon.value.NumericValue), notNumeric);
                 // Only xs:double and xs:float can hold NaN, so the NaN test is emitted only when
@@ -143,7 +143,7 @@ namespace com.weldelia.ee.bytecode
                     visitAnnotation(compiler, "ToIteratorCompiler.compileToBoolean(): test for NaN");
                     // NaN is tested before the comparison with zero so that a NaN value takes the
                     // false result rather than relying on how compareTo orders NaN.
-                    generator.loadLocal(firstItemItemLoc);
+                    generator.loadLocal(firstItemLoc);
                     generator.checkClass(typeof(net.sf.saxon.value.AtomicValue));
                     generator.invokeInstanceMethod(typeof(net.sf.saxon.value.AtomicValue), "isNaN", new java.lang.Class[0]);
                     var notNaN = currentMethod.newLabel("notNaN");
@@ -160,7 +160,7 @@ namespace com.weldelia.ee.bytecode
                     }
                     currentMethod.placeLabel(notNaN);
                 }
-                generator.loadLocal(firstItemItemLoc);
+                generator.loadLocal(firstItemLoc);
                 generator.checkClass(typeof(net.sf.saxon.value.NumericValue));
                 generator.push(0L);
                 generator.invokeInstanceMethod(typeof(net.sf.saxon.value.NumericValue), "compareTo", new java.lang.Class[] { java.lang.Long.TYPE });
@@ -198,12 +198,12 @@ namespace com.weldelia.ee.bytecode
             {
                 visitAnnotation(compiler, "ToIteratorCompiler.compileToBoolean(): test string value");
                 // test if it's a string
-                generator.loadLocal(firstItemItemLoc);
+                generator.loadLocal(firstItemLoc);
                 var notString = currentMethod.newLabel("notString");
                 // The static test admits xs:string, xs:anyURI and xs:untypedAtomic, but at run
                 // time this branch requires a StringValue instance.
                 generator.ifNotInstance(typeof(net.sf.saxon.value.StringValue), notString);
-                generator.loadLocal(firstItemItemLoc);
+                generator.loadLocal(firstItemLoc);
                 generator.checkClass(typeof(net.sf.saxon.value.StringValue));
                 generator.invokeInstanceMethod(typeof(net.sf.saxon.value.StringValue), "isZeroLength", new java.lang.Class[0]);
                 // A zero-length string gives false and any other string gives true.
@@ -233,7 +233,7 @@ namespace com.weldelia.ee.bytecode
             {
                 visitAnnotation(compiler, "ToIteratorCompiler.compileToBoolean(): test node existence");
                 // see if it is a node
-                generator.loadLocal(firstItemItemLoc);
+                generator.loadLocal(firstItemLoc);
                 // A first item that failed every earlier type test and is not a node has no
                 // effective boolean value.
                 generator.ifNotInstance(typeof(net.sf.saxon.om.NodeInfo), error);
@@ -251,7 +251,7 @@ namespace com.weldelia.ee.bytecode
                 visitAnnotation(compiler, "ToIteratorCompiler.compileToBoolean(): check no more items");
                 // final check to see if there are more items
                 currentMethod.placeLabel(checkNoMoreItems);
-                generator.loadLocal(firstItemLoc);
+                generator.loadLocal(iteratorLoc);
                 generator.invokeInstanceMethod(typeof(net.sf.saxon.om.SequenceIterator), "next", new java.lang.Class[0]);
                 // With no second item, the boolean computed by the branch that jumped here is
                 // still on the stack and becomes the result.
@@ -268,8 +268,8 @@ namespace com.weldelia.ee.bytecode
             visitAnnotation(compiler, "ToIteratorCompiler.compileToBoolean(): return");
             // Every successful path arrives here with exactly one boolean on the stack.
             currentMethod.placeLabel(endToIterB);
+            currentMethod.releaseLocal(iteratorLoc);
             currentMethod.releaseLocal(firstItemLoc);
-            currentMethod.releaseLocal(firstItemItemLoc);
         }
     }
 }

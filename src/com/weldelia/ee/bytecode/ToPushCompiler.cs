@@ -33,9 +33,9 @@ namespace com.weldelia.ee.bytecode {
                     });
 			// The collector is kept in a local because it is needed three more times: to set the
 			// host language, to wrap it, and to close and return it.
-			int controllerVar = m_method.allocateLocal(typeof(global::net.sf.saxon.@event.SequenceCollector));
-			storeLocal(m_generator, controllerVar);
-			loadLocal(m_generator, controllerVar);
+			int collectorVar = m_method.allocateLocal(typeof(global::net.sf.saxon.@event.SequenceCollector));
+			storeLocal(m_generator, collectorVar);
+			loadLocal(m_generator, collectorVar);
 			invokeInstanceMethod(m_generator, typeof(global::net.sf.saxon.@event.SequenceCollector), "getPipelineConfiguration", new global::java.lang.Class[] {
                     });
 			// The stack now holds the pipeline configuration, then the host language;
@@ -47,7 +47,7 @@ namespace com.weldelia.ee.bytecode {
 			// The constructor consumes one reference, so dup keeps the new ComplexContentOutputter
 			// on the stack after construction.
 			dup(m_generator);
-			loadLocal(m_generator, controllerVar);
+			loadLocal(m_generator, collectorVar);
 			invokeConstructor(m_generator, typeof(global::net.sf.saxon.@event.ComplexContentOutputter), new global::java.lang.Class[] {
                     typeof(global::net.sf.saxon.@event.Receiver)});
 			// Keep pushNewOutputterInfo and popOutputterInfo paired tightly around compileToPush,
@@ -57,12 +57,12 @@ namespace com.weldelia.ee.bytecode {
 			compiler.popOutputterInfo();
 			// The collector is closed before the caller's read call is emitted, so reading happens
 			// only after all pushing has finished.
-			loadLocal(m_generator, controllerVar);
+			loadLocal(m_generator, collectorVar);
 			invokeInstanceMethod(m_generator, typeof(global::net.sf.saxon.@event.SequenceCollector), "close", new global::java.lang.Class[] {
                     });
 			// This final load leaves the collector as the value that the caller's appended call
 			// consumes.
-			loadLocal(m_generator, controllerVar);
+			loadLocal(m_generator, collectorVar);
 			return m_generator;
 		}
 		
