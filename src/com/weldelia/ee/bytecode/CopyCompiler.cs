@@ -59,32 +59,15 @@ namespace com.weldelia.ee.bytecode
 			// Arguments go on in processingInstruction's order: outputter, name from
 			// getDisplayName, value from getStringValueCS, location, and the int 0.
 			compiler.generateGetOutputter();
-			object obj = gen;
-			int num = selectedItemVar;
-			CopyCompiler.loadLocal(obj, num);
-			object obj1 = gen;
-			Class value = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-			CopyCompiler.checkClass(obj1, value);
-			object obj2 = gen;
-			Class value1 = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-			CopyCompiler.invokeInstanceMethod(obj2, value1, "getDisplayName", new Class[0]);
-			object obj3 = gen;
-			num = selectedItemVar;
-			CopyCompiler.loadLocal(obj3, num);
-			object obj4 = gen;
-			Class value2 = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-			CopyCompiler.checkClass(obj4, value2);
-			object obj5 = gen;
-			Class value3 = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-			CopyCompiler.invokeInstanceMethod(obj5, value3, "getStringValueCS", new Class[0]);
+			CopyCompiler.loadLocal(gen, selectedItemVar);
+			CopyCompiler.checkClass(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value, "getDisplayName", new Class[0]);
+			CopyCompiler.loadLocal(gen, selectedItemVar);
+			CopyCompiler.checkClass(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value, "getStringValueCS", new Class[0]);
 			ExpressionCompiler.allocateStatic(compiler, expression.getLocation());
-			object obj6 = gen;
-			num = 0;
-			CopyCompiler.push(obj6, num);
-			object obj7 = gen;
-			Class @class = ClassLiteral<net.sf.saxon.@event.Outputter>.Value;
-			Class[] valueArray = new Class[] { ClassLiteral<string>.Value, ClassLiteral<java.lang.CharSequence>.Value, ClassLiteral<net.sf.saxon.s9api.Location>.Value, java.lang.Integer.TYPE };
-			CopyCompiler.invokeInstanceMethod(obj7, @class, "processingInstruction", valueArray);
+			CopyCompiler.push(gen, 0);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.@event.Outputter>.Value, "processingInstruction", new Class[] { ClassLiteral<string>.Value, ClassLiteral<java.lang.CharSequence>.Value, ClassLiteral<net.sf.saxon.s9api.Location>.Value, java.lang.Integer.TYPE });
 		}
 
 		private static void compileCopyComment(com.weldelia.ee.bytecode.util.CompilerService compiler, net.sf.saxon.expr.Expression expression, int selectedItemVar)
@@ -93,29 +76,16 @@ namespace com.weldelia.ee.bytecode
 			ExpressionCompiler.visitAnnotation(compiler, "Copy - Comment");
 			// Arguments for comment: outputter, the node's string value, location, and the int 0.
 			compiler.generateGetOutputter();
-			object obj = gen;
-			int num = selectedItemVar;
-			CopyCompiler.loadLocal(obj, num);
-			object obj1 = gen;
-			Class value = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-			CopyCompiler.checkClass(obj1, value);
-			object obj2 = gen;
-			Class value1 = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-			CopyCompiler.invokeInstanceMethod(obj2, value1, "getStringValueCS", new Class[0]);
+			CopyCompiler.loadLocal(gen, selectedItemVar);
+			CopyCompiler.checkClass(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value, "getStringValueCS", new Class[0]);
 			ExpressionCompiler.allocateStatic(compiler, expression.getLocation());
-			object obj3 = gen;
-			num = 0;
-			CopyCompiler.push(obj3, num);
-			object obj4 = gen;
-			Class @class = ClassLiteral<net.sf.saxon.@event.Outputter>.Value;
-			Class[] valueArray = new Class[] { ClassLiteral<java.lang.CharSequence>.Value, ClassLiteral<net.sf.saxon.s9api.Location>.Value, java.lang.Integer.TYPE };
-			CopyCompiler.invokeInstanceMethod(obj4, @class, "comment", valueArray);
+			CopyCompiler.push(gen, 0);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.@event.Outputter>.Value, "comment", new Class[] { ClassLiteral<java.lang.CharSequence>.Value, ClassLiteral<net.sf.saxon.s9api.Location>.Value, java.lang.Integer.TYPE });
 		}
 
 		private static void compileCopyAttribute(com.weldelia.ee.bytecode.util.CompilerService compiler, net.sf.saxon.expr.instruct.ValidatingInstruction expression, int selectedItemVar, bool preservingTypes)
 		{
-			// num mirrors preservingTypes and only selects the branch below.
-			int num = preservingTypes ? 1 : 0;
 			object gen = compiler.getCurrentGenerator();
 			com.weldelia.ee.bytecode.util.GeneratedMethodInfo methodInfo = compiler.getCurrentMethod();
 			// Holds the NodeName built from the node. It is stored and then reloaded, and its
@@ -233,7 +203,7 @@ namespace com.weldelia.ee.bytecode
 			{
 				// A type-preserving copy keeps the node's own annotation. That annotation must be
 				// UNTYPED_ATOMIC or a simple type that is not namespace-sensitive.
-				if (num != 0)
+				if (preservingTypes)
 				{
 					object obj19 = gen;
 					num2 = selectedItemVar;
@@ -267,11 +237,11 @@ namespace com.weldelia.ee.bytecode
 					CopyCompiler.invokeInstanceMethod(obj26, value10, "isNamespaceSensitive", new Class[0]);
 					object obj27 = gen;
 					CopyCompiler.ifFalse(obj27, labelInfo1);
-					string str = "Cannot preserve type annotation when copying an attribute with namespace-sensitive content";
+					string message = "Cannot preserve type annotation when copying an attribute with namespace-sensitive content";
 					// The error code depends on the host language: XTTE0950 for XSLT packages and
 					// XQTY0086 otherwise.
-					string str1 = ((net.sf.saxon.expr.instruct.Instruction)expression).getPackageData().isXSLT() ? "XTTE0950" : "XQTY0086";
-					compiler.generateDynamicError(str, str1, ((net.sf.saxon.expr.Expression)expression).getLocation(), true);
+					string errorCode = ((net.sf.saxon.expr.instruct.Instruction)expression).getPackageData().isXSLT() ? "XTTE0950" : "XQTY0086";
+					compiler.generateDynamicError(message, errorCode, ((net.sf.saxon.expr.Expression)expression).getLocation(), true);
 					methodInfo.placeLabel(labelInfo1);
 					// Both paths arrive here with the schema type still uncast, so the cast is
 					// done once for the SimpleType parameter of attribute.
@@ -674,24 +644,13 @@ namespace com.weldelia.ee.bytecode
 			// Text is copied as characters with the node's string value, the location and the int
 			// 0.
 			compiler.generateGetOutputter();
-			object obj = gen;
-			int num = selectedItemVar;
-			CopyCompiler.loadLocal(obj, num);
-			object obj1 = gen;
-			Class value = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-			CopyCompiler.checkClass(obj1, value);
-			object obj2 = gen;
-			Class value1 = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-			CopyCompiler.invokeInstanceMethod(obj2, value1, "getStringValueCS", new Class[0]);
+			CopyCompiler.loadLocal(gen, selectedItemVar);
+			CopyCompiler.checkClass(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value, "getStringValueCS", new Class[0]);
 			methodInfo.newLabel("nonEmptyFi");
 			ExpressionCompiler.allocateStatic(compiler, expression.getLocation());
-			object obj3 = gen;
-			num = 0;
-			CopyCompiler.push(obj3, num);
-			object obj4 = gen;
-			Class @class = ClassLiteral<net.sf.saxon.@event.Outputter>.Value;
-			Class[] valueArray = new Class[] { ClassLiteral<java.lang.CharSequence>.Value, ClassLiteral<net.sf.saxon.s9api.Location>.Value, java.lang.Integer.TYPE };
-			CopyCompiler.invokeInstanceMethod(obj4, @class, "characters", valueArray);
+			CopyCompiler.push(gen, 0);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.@event.Outputter>.Value, "characters", new Class[] { ClassLiteral<java.lang.CharSequence>.Value, ClassLiteral<net.sf.saxon.s9api.Location>.Value, java.lang.Integer.TYPE });
 		}
 
 		protected internal static void compileCopyNamespace(com.weldelia.ee.bytecode.util.CompilerService compiler, net.sf.saxon.expr.Expression expression, int selectedItemVar)
@@ -699,29 +658,16 @@ namespace com.weldelia.ee.bytecode
 			object gen = compiler.getCurrentGenerator();
 			ExpressionCompiler.visitAnnotation(compiler, "Copy - Namespace");
 			compiler.generateGetOutputter();
-			object obj = gen;
-			int num = selectedItemVar;
-			CopyCompiler.loadLocal(obj, num);
-			object obj1 = gen;
-			Class value = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-			CopyCompiler.checkClass(obj1, value);
+			CopyCompiler.loadLocal(gen, selectedItemVar);
+			CopyCompiler.checkClass(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value);
 			// dup keeps the node for getStringValue. After getLocalPart, swap restores the order
 			// so the local part is the first String argument and the string value the second.
 			CopyCompiler.dup(gen);
-			object obj2 = gen;
-			Class value1 = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-			CopyCompiler.invokeInstanceMethod(obj2, value1, "getLocalPart", new Class[0]);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value, "getLocalPart", new Class[0]);
 			CopyCompiler.swap(gen);
-			object obj3 = gen;
-			Class value2 = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-			CopyCompiler.invokeInstanceMethod(obj3, value2, "getStringValue", new Class[0]);
-			object obj4 = gen;
-			num = 0;
-			CopyCompiler.push(obj4, num);
-			object obj5 = gen;
-			Class @class = ClassLiteral<net.sf.saxon.@event.Outputter>.Value;
-			Class[] valueArray = new Class[] { ClassLiteral<string>.Value, ClassLiteral<string>.Value, java.lang.Integer.TYPE };
-			CopyCompiler.invokeInstanceMethod(obj5, @class, "namespace", valueArray);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value, "getStringValue", new Class[0]);
+			CopyCompiler.push(gen, 0);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.@event.Outputter>.Value, "namespace", new Class[] { ClassLiteral<string>.Value, ClassLiteral<string>.Value, java.lang.Integer.TYPE });
 		}
 
 		private static void compileCopyNonNode(com.weldelia.ee.bytecode.util.CompilerService compiler, net.sf.saxon.expr.Expression expression, int selectedItemVar)
@@ -729,19 +675,12 @@ namespace com.weldelia.ee.bytecode
 			object gen = compiler.getCurrentGenerator();
 			ExpressionCompiler.visitAnnotation(compiler, "Copy_NonNode");
 			compiler.generateGetOutputter();
-			object obj = gen;
-			int num = selectedItemVar;
-			CopyCompiler.loadLocal(obj, num);
+			CopyCompiler.loadLocal(gen, selectedItemVar);
 			ExpressionCompiler.allocateStatic(compiler, expression.getLocation());
-			object obj1 = gen;
 			// Non-nodes are passed to append with 524288, the same bit compileCopyElement always
 			// sets.
-			num = 524288;
-			CopyCompiler.push(obj1, num);
-			object obj2 = gen;
-			Class @class = ClassLiteral<net.sf.saxon.@event.Outputter>.Value;
-			Class[] valueArray = new Class[] { ClassLiteral<net.sf.saxon.om.Item>.Value, ClassLiteral<net.sf.saxon.s9api.Location>.Value, java.lang.Integer.TYPE };
-			CopyCompiler.invokeInstanceMethod(obj2, @class, "append", valueArray);
+			CopyCompiler.push(gen, 524288);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.@event.Outputter>.Value, "append", new Class[] { ClassLiteral<net.sf.saxon.om.Item>.Value, ClassLiteral<net.sf.saxon.s9api.Location>.Value, java.lang.Integer.TYPE });
 		}
 
 		/// <summary>
@@ -751,14 +690,9 @@ namespace com.weldelia.ee.bytecode
 		private void compileCopyUnparsedEntities(com.weldelia.ee.bytecode.util.CompilerService compiler, int selectedItemVar)
 		{
 			object gen = compiler.getCurrentGenerator();
-			object obj = gen;
-			int num = selectedItemVar;
-			CopyCompiler.loadLocal(obj, num);
+			CopyCompiler.loadLocal(gen, selectedItemVar);
 			compiler.generateGetOutputter();
-			object obj1 = gen;
-			Class value = ClassLiteral<net.sf.saxon.expr.instruct.Copy>.Value;
-			Class[] valueArray = new Class[] { ClassLiteral<net.sf.saxon.om.NodeInfo>.Value, ClassLiteral<net.sf.saxon.@event.Outputter>.Value };
-			CopyCompiler.invokeStaticMethod(obj1, value, "copyUnparsedEntities", valueArray);
+			CopyCompiler.invokeStaticMethod(gen, ClassLiteral<net.sf.saxon.expr.instruct.Copy>.Value, "copyUnparsedEntities", new Class[] { ClassLiteral<net.sf.saxon.om.NodeInfo>.Value, ClassLiteral<net.sf.saxon.@event.Outputter>.Value });
 		}
 
 		[Throws(new string[] { "com.weldelia.ee.bytecode.util.CannotCompileException" })]
@@ -772,71 +706,67 @@ namespace com.weldelia.ee.bytecode
 			net.sf.saxon.expr.instruct.Copy copyInstruction = (net.sf.saxon.expr.instruct.Copy)expression;
 			net.sf.saxon.type.ItemType itemType = copyInstruction.getItemType();
 			compiler.generateGetContext();
-			object obj = gen;
-			Class value = ClassLiteral<net.sf.saxon.expr.XPathContext>.Value;
-			CopyCompiler.invokeInstanceMethod(obj, value, "getContextItem", new Class[0]);
+			CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.expr.XPathContext>.Value, "getContextItem", new Class[0]);
 			// The context item is read once into this local and every branch loads it from there.
 			// The local is released after copyEnd is placed.
-			int num = methodInfo.allocateLocal(ClassLiteral<net.sf.saxon.om.Item>.Value);
-			object obj1 = gen;
-			int num1 = num;
-			CopyCompiler.storeLocal(obj1, num1);
+			int selectedItemVar = methodInfo.allocateLocal(ClassLiteral<net.sf.saxon.om.Item>.Value);
+			CopyCompiler.storeLocal(gen, selectedItemVar);
 			// Placed after all branches. The mixed-type path jumps here, and the switch generator
 			// receives this label.
-			LabelInfo labelInfo = methodInfo.newLabel("copyEnd");
+			LabelInfo copyEnd = methodInfo.newLabel("copyEnd");
 			// The first subtype test that passes wins, so the order of these tests matters when a
 			// type satisfies more than one. Atomic and function types go straight to append.
 			if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.DOCUMENT))
 			{
-				this.compileCopyDocument(compiler, copyInstruction, num);
+				this.compileCopyDocument(compiler, copyInstruction, selectedItemVar);
 			}
 			else
 			{
 				if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.ELEMENT))
 				{
-					this.compileCopyElement(compiler, copyInstruction, num);
+					this.compileCopyElement(compiler, copyInstruction, selectedItemVar);
 				}
 				else
 				{
 					if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.ATTRIBUTE))
 					{
-						CopyCompiler.compileCopyAttribute(compiler, copyInstruction, num, copyInstruction.isPreservingTypes());
+						CopyCompiler.compileCopyAttribute(compiler, copyInstruction, selectedItemVar, copyInstruction.isPreservingTypes());
 					}
 					else
 					{
 						if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.TEXT))
 						{
-							CopyCompiler.compileCopyText(compiler, copyInstruction, num);
+							CopyCompiler.compileCopyText(compiler, copyInstruction, selectedItemVar);
 						}
 						else
 						{
 							if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.COMMENT))
 							{
-								CopyCompiler.compileCopyComment(compiler, copyInstruction, num);
+								CopyCompiler.compileCopyComment(compiler, copyInstruction, selectedItemVar);
 							}
 							else
 							{
 								if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.PROCESSING_INSTRUCTION))
 								{
-									CopyCompiler.compileCopyProcessingInstruction(compiler, copyInstruction, num);
+									CopyCompiler.compileCopyProcessingInstruction(compiler, copyInstruction, selectedItemVar);
 								}
 								else
 								{
 									if (typeHierarchy.isSubType(itemType, net.sf.saxon.pattern.NodeKindTest.NAMESPACE))
 									{
-										CopyCompiler.compileCopyNamespace(compiler, copyInstruction, num);
+										CopyCompiler.compileCopyNamespace(compiler, copyInstruction, selectedItemVar);
 									}
 									else
 									{
 										if (typeHierarchy.isSubType(itemType, net.sf.saxon.type.BuiltInAtomicType.ANY_ATOMIC))
 										{
-											CopyCompiler.compileCopyNonNode(compiler, copyInstruction, num);
+											CopyCompiler.compileCopyNonNode(compiler, copyInstruction, selectedItemVar);
 										}
 										else
 										{
 											if (typeHierarchy.isSubType(itemType, net.sf.saxon.type.AnyFunctionType.getInstance()))
 											{
-												CopyCompiler.compileCopyNonNode(compiler, copyInstruction, num);
+												CopyCompiler.compileCopyNonNode(compiler, copyInstruction, selectedItemVar);
 											}
 											else
 											{
@@ -850,31 +780,17 @@ namespace com.weldelia.ee.bytecode
 												// is cast to NodeInfo directly below.
 												if (typeHierarchy.relationship(itemType, net.sf.saxon.type.BuiltInAtomicType.ANY_ATOMIC) != net.sf.saxon.type.Affinity.DISJOINT || typeHierarchy.relationship(itemType, net.sf.saxon.type.AnyFunctionType.getInstance()) != net.sf.saxon.type.Affinity.DISJOINT)
 												{
-													LabelInfo labelInfo1 = methodInfo.newLabel("copyNode");
-													object obj2 = gen;
-													num1 = num;
-													CopyCompiler.loadLocal(obj2, num1);
-													object obj3 = gen;
-													Class value1 = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-													LabelInfo labelInfo2 = labelInfo1;
-													CopyCompiler.ifInstance(obj3, value1, labelInfo2);
-													CopyCompiler.compileCopyNonNode(compiler, copyInstruction, num);
-													object obj4 = gen;
-													LabelInfo labelInfo3 = labelInfo;
-													CopyCompiler.goTo(obj4, labelInfo3);
-													methodInfo.placeLabel(labelInfo1);
+													LabelInfo copyNode = methodInfo.newLabel("copyNode");
+													CopyCompiler.loadLocal(gen, selectedItemVar);
+													CopyCompiler.ifInstance(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value, copyNode);
+													CopyCompiler.compileCopyNonNode(compiler, copyInstruction, selectedItemVar);
+													CopyCompiler.goTo(gen, copyEnd);
+													methodInfo.placeLabel(copyNode);
 												}
-												object obj5 = gen;
-												num1 = num;
-												CopyCompiler.loadLocal(obj5, num1);
-												object obj6 = gen;
-												Class value2 = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-												CopyCompiler.checkClass(obj6, value2);
-												object obj7 = gen;
-												Class value3 = ClassLiteral<net.sf.saxon.om.NodeInfo>.Value;
-												CopyCompiler.invokeInstanceMethod(obj7, value3, "getNodeKind", new Class[0]);
+												CopyCompiler.loadLocal(gen, selectedItemVar);
+												CopyCompiler.checkClass(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value);
+												CopyCompiler.invokeInstanceMethod(gen, ClassLiteral<net.sf.saxon.om.NodeInfo>.Value, "getNodeKind", new Class[0]);
 												java.util.ArrayList arrayLists = new java.util.ArrayList();
-												object obj8 = gen;
 												// Node-kind codes that get their own case in the
 												// switch. Under ASM's TableSwitchGenerator contract,
 												// the generator built below emits both these cases
@@ -885,8 +801,8 @@ namespace com.weldelia.ee.bytecode
 												// context-item local, the copyEnd label and the list
 												// arrayLists. It is used only while tableSwitch
 												// runs.
-												object obj9 = CopyCompiler.newSwitchGenerator(this, compiler, copyInstruction, num, gen, arrayLists, labelInfo);
-												CopyCompiler.tableSwitch(obj8, numArray, obj9, true);
+												object switchGenerator = CopyCompiler.newSwitchGenerator(this, compiler, copyInstruction, selectedItemVar, gen, arrayLists, copyEnd);
+												CopyCompiler.tableSwitch(gen, numArray, switchGenerator, true);
 												// Entries in the list are cast to
 												// CannotCompileException, and only the first is
 												// rethrown. This happens after tableSwitch returns,
@@ -905,8 +821,8 @@ namespace com.weldelia.ee.bytecode
 					}
 				}
 			}
-			methodInfo.placeLabel(labelInfo);
-			methodInfo.releaseLocal(num);
+			methodInfo.placeLabel(copyEnd);
+			methodInfo.releaseLocal(selectedItemVar);
 		}
 
 		/// <summary>
@@ -924,13 +840,9 @@ namespace com.weldelia.ee.bytecode
 			copyCompiler.compileCopyElement(compiler, copyInstruction, num1);
 		}
 
-		/// <summary>
-		/// preservingTypes is turned into an int and back unchanged before forwarding.
-		/// </summary>
 		internal static void accessCompileCopyAttribute(com.weldelia.ee.bytecode.util.CompilerService compiler, net.sf.saxon.expr.instruct.ValidatingInstruction expression, int selectedItemVar, bool preservingTypes)
 		{
-			int num = preservingTypes ? 1 : 0;
-			CopyCompiler.compileCopyAttribute(compiler, expression, selectedItemVar, num != 0);
+			CopyCompiler.compileCopyAttribute(compiler, expression, selectedItemVar, preservingTypes);
 		}
 
 		internal static void accessCompileCopyComment(com.weldelia.ee.bytecode.util.CompilerService compiler, net.sf.saxon.expr.Expression expression, int selectedItemVar)
