@@ -41,9 +41,9 @@ public class ListingCompilerService : CompilerService
 	public Generator beginMethod()
 	{
 		directClass = new ClassWriter(0);
-		directClass.visit(49, 1, "gen_direct", null, "java/lang/Object", new string[0]);
+		directClass.visit(Opcodes.V1_5, Opcodes.ACC_PUBLIC, "gen_direct", null, "java/lang/Object", new string[0]);
 		pushNewClassInfo("gen_direct", ClassLiteral<object>.Value, directClass);
-		Generator generator = new Generator(1, org.objectweb.asm.commons.Method.getMethod("void direct()"), true, directClass);
+		Generator generator = new Generator(Opcodes.ACC_PUBLIC, org.objectweb.asm.commons.Method.getMethod("void direct()"), true, directClass);
 		pushNewMethodInfo(generator, true, generator.newLocal(ClassLiteral<XPathContext>.Value), generator.newLocal(ClassLiteral<net.sf.saxon.@event.Outputter>.Value));
 		return generator;
 	}
