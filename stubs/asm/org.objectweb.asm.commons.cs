@@ -47,7 +47,7 @@ namespace org.objectweb.asm.commons
 	public class GeneratorAdapter : MethodVisitor
 	{
 		public const int EQ = Opcodes.IFEQ, NE = Opcodes.IFNE, LT = Opcodes.IFLT, GE = Opcodes.IFGE, GT = Opcodes.IFGT, LE = Opcodes.IFLE;
-		public const int SUB = Opcodes.ISUB;
+		public const int ADD = Opcodes.IADD, SUB = Opcodes.ISUB;
 
 		private readonly Type returnType;
 		private readonly Type[] argumentTypes;

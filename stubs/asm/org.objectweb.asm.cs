@@ -99,7 +99,7 @@ namespace org.objectweb.asm
 		public const int V1_5 = 49, ACC_PUBLIC = 1, ACC_STATIC = 8;
 		public const int ACONST_NULL = 1, ICONST_0 = 3, LCONST_0 = 9, BIPUSH = 16, SIPUSH = 17, LDC = 18;
 		public const int ILOAD = 21, IALOAD = 46, ISTORE = 54, IASTORE = 79;
-		public const int POP = 87, POP2 = 88, DUP = 89, DUP_X1 = 90, DUP2 = 92, SWAP = 95, ISUB = 100, IXOR = 130, I2L = 133;
+		public const int POP = 87, POP2 = 88, DUP = 89, DUP_X1 = 90, DUP2 = 92, SWAP = 95, IADD = 96, ISUB = 100, IXOR = 130, I2L = 133;
 		public const int LCMP = 148, FCMPL = 149, FCMPG = 150, DCMPL = 151, DCMPG = 152;
 		public const int IFEQ = 153, IFNE = 154, IFLT = 155, IFGE = 156, IFGT = 157, IFLE = 158, IF_ICMPEQ = 159, IF_ACMPEQ = 165, IF_ACMPNE = 166;
 		public const int GOTO = 167, TABLESWITCH = 170, IRETURN = 172, RETURN = 177;

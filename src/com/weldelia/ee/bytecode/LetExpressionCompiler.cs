@@ -24,10 +24,10 @@ namespace com.weldelia.ee.bytecode
 		/// <summary>
 		/// Passed to generator.math and generator.ifCmp as operation and comparison codes.
 		/// </summary>
-		private const int OP_ADD = 96;
-		private const int OP_SUB = 100;
-		private const int CMP_NE = 154;
-		private const int CMP_LT = 155;
+		private const int OP_ADD = org.objectweb.asm.commons.GeneratorAdapter.ADD;
+		private const int OP_SUB = org.objectweb.asm.commons.GeneratorAdapter.SUB;
+		private const int CMP_NE = org.objectweb.asm.commons.GeneratorAdapter.NE;
+		private const int CMP_LT = org.objectweb.asm.commons.GeneratorAdapter.LT;
 
 		/// <summary>
 		/// Compile evaluation of an expression to a value (used when a variable declaration is
